@@ -1,0 +1,11 @@
+namespace PhotoProofLibrary
+{
+    /// <summary>
+    /// Picks which storage folder a picture belongs in.
+    /// </summary>
+    public enum TypeOfPicture
+    {
+        Success,
+        Failed
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace XamarinAlrelioCore.representations
+{
+    public class AlrelioAccessToken
+    {
+        public String token { get; set; }
+    }
+}

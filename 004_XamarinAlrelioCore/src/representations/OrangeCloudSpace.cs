@@ -1,0 +1,7 @@
+namespace XamarinAlrelioCore.representations
+{
+    public class OrangeCloudSpace
+    {
+        public ulong freespace { get; set; }
+    }
+}
