@@ -10,6 +10,7 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Math.EC;
 
 using XamarinAlrelioCore.utils;
+using XamarinAlrelioCore.signer;
 
 namespace XamarinAlrelioCore.crypto
 {
@@ -130,19 +131,19 @@ namespace XamarinAlrelioCore.crypto
         {
             // The signed big-endian bytes carry an extra leading zero when the top bit is set.
             // This keeps D positive when ToPrivateKey and new BigInteger(byte[]) read it back.
-            return Utils.Byte2Hex((keyPair.Private as ECPrivateKeyParameters).D.ToByteArray());
+            return KHash.Byte2Hex((keyPair.Private as ECPrivateKeyParameters).D.ToByteArray());
         }
 
         public String ExportPublicKey()
         {
             // The text form is "X:Y", each coordinate as signed big-endian bytes in hex.
             // ToPublicKey parses exactly this form.
-            return Utils.Byte2Hex((keyPair.Public as ECPublicKeyParameters).Q.XCoord.ToBigInteger().ToByteArray()) + ":" + Utils.Byte2Hex((keyPair.Public as ECPublicKeyParameters).Q.YCoord.ToBigInteger().ToByteArray());
+            return KHash.Byte2Hex((keyPair.Public as ECPublicKeyParameters).Q.XCoord.ToBigInteger().ToByteArray()) + ":" + KHash.Byte2Hex((keyPair.Public as ECPublicKeyParameters).Q.YCoord.ToBigInteger().ToByteArray());
         }
 
         private static byte[] ToPrivateKey(String hex)
         {
-            return Utils.Hex2Byte(hex);
+            return KHash.Hex2Byte(hex);
         }
 
         private static ECPoint ToPublicKey(String hex)
@@ -154,8 +155,8 @@ namespace XamarinAlrelioCore.crypto
             String y = hex.Substring(startY + 1, hex.Length - startY - 1);
 
             Org.BouncyCastle.Math.EC.ECCurve curve = GetECDomainParameters().Curve;
-            ECFieldElement e = curve.FromBigInteger(new BigInteger(Utils.Hex2Byte(x)));
-            ECFieldElement f = curve.FromBigInteger(new BigInteger(Utils.Hex2Byte(y)));
+            ECFieldElement e = curve.FromBigInteger(new BigInteger(KHash.Hex2Byte(x)));
+            ECFieldElement f = curve.FromBigInteger(new BigInteger(KHash.Hex2Byte(y)));
             ECPoint point = new FpPoint(curve, e, f);
             // Rejects the point at infinity and any coordinates off the curve before an agreement
             // can use them.

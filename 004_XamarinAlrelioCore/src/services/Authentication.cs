@@ -29,7 +29,7 @@ namespace XamarinAlrelioCore.services
             Credentials credentials = await authenticate(email, pwd, secure);
             DependencyService.Get<IFilesystem>().createBaseDirectories();
             DependencyService.Get<IFilesystem>().createUserDirectory(credentials.profileIdx);
-            Helpers.Settings.ActiveAccountDBKey = Utils.Byte2Hex(KHash.Sha512(Utils.GetBytes(pwd)));
+            Helpers.Settings.ActiveAccountDBKey = KHash.Byte2Hex(KHash.Sha512(Utils.GetBytes(pwd)));
             Helpers.Settings.ActiveAccount = credentials.profileIdx;
             Helpers.Settings.AlreadyLoggedIn = "true";
             return credentials;

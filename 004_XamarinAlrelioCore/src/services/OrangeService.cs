@@ -244,12 +244,12 @@ namespace XamarinAlrelioCore.services
 
         public async Task<OrangeAccessToken> RefreshToken()
         {
-            if (token == null)
+            if (this.token == null)
             {
                 return null;
             }
             var req = new RefreshTokenRequest();
-            req.refreshToken = token.refresh_token;
+            req.refreshToken = this.token.refresh_token;
             String res = await rest.RefreshToken(REFRESH_URI, req);
             if (res == null)
             {
