@@ -5,7 +5,7 @@ using GarroVia.Models;
 using GarroVia.Services;
 using GarroVia.Customs;
 using GarroVia.Localization;
-using PhotoProof.Configs.Consts;
+using static PhotoProof.Configs.Consts;
 using Acr.UserDialogs;
 using GarroVia.Interfaces;
 using static GarroVia.Services.PageNavigationService;

@@ -1,4 +1,4 @@
-using PhotoProof.Configs.Consts;
+using static PhotoProof.Configs.Consts;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
