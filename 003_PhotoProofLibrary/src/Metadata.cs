@@ -14,7 +14,7 @@ namespace PhotoProofLibrary
 		/// be edited.
 		/// </summary>
 		private const string SIGNER = "MfXsKoL4n8j1McFDgqfq4D8fBCTsJkgkcL";
-		private const string FAKE_SELF = "U6XBeHtD9QrqiGnfV2uD186tVxrjdWAR9tZe8hdQaVoDjFCfHS";
+		private const string FAKE_SELF = "xebab-bybab-bebub-bybib-bebib-bybub-bebab-bybab-bebub-bybib-bebib-bybub-bebab-bybab-bebub-bybib-bexix";
 		private const string FAKE_BTCID = "123456789012345678901234567890123456789";
 		private const string FAKE_SIGNATURE = "HGkxmOF0nbwwsFnOhTq4d1ZpKkqgHVlXXzJk0xaLLT3kvRAQfNRloFDmTEG8sl8mRGPoF6L8IF8fHup4fE8okHA=";
 

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("XamarinAlrelioCore")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+fc888cabc0ec26e352b2ed198e97f9ca219ed063")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+c8285cbd2bd5e8703a4418730248e7e9dff60cb9")]
 [assembly: System.Reflection.AssemblyProductAttribute("XamarinAlrelioCore")]
 [assembly: System.Reflection.AssemblyTitleAttribute("XamarinAlrelioCore")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using XamarinAlrelioCore.crypto;
+using XamarinAlrelioCore.encoding;
+using XamarinAlrelioCore.signature;
+using XamarinAlrelioCore.signer;
+using Xunit;
+
+namespace GarroVia.Tests
+{
+    public class CoreTests
+    {
+        // Marker lines in the form 003's Metadata.KXMeta writes them.
+        internal const string Markers =
+            "alrelio self xebab-bybab-bebub-bybib-bebib-bybub-bebab-bybab-bebub-bybib-bebib-bybub-bebab-bybab-bebub-bybib-bexix , {main} xeeek\n" +
+            "alrelio self 123456789012345678901234567890123456789 , {alg:sha224,enc:b58,recursive:1} xeeek\n" +
+            "alrelio name \"photo.jpg\" , {main} xeeek\n" +
+            "alrelio prop \"kx.author\", \"someone\" xeeek\n" +
+            "alrelio prop \"kx.publickey\", \"{0}\", {bitcoin} xeeek\n" +
+            "alrelio protected \"HGkxmOF0nbwwsFnOhTq4d1ZpKkqgHVlXXzJk0xaLLT3kvRAQfNRloFDmTEG8sl8mRGPoF6L8IF8fHup4fE8okHA=\", {bitcoin} xeeek\n" +
+            "alrelio signer MfXsKoL4n8j1McFDgqfq4D8fBCTsJkgkcL xeeek\n";
+
+        private static async Task<KFileEx.KSTATE> Verify(byte[] data)
+        {
+            using (var stream = new MemoryStream(data))
+                return await new KFileEx().Verify(stream);
+        }
+
+        private static async Task<byte[]> Sign(byte[] data, string passphrase)
+        {
+            var stream = new MemoryStream();
+            stream.Write(data, 0, data.Length);
+            stream.Position = 0;
+            var file = new KFileEx();
+            Assert.Equal(KFileEx.KSTATE.MODIFIED, await file.Verify(stream));
+            Assert.Equal(KFileEx.KSTATE.PROTECTED, await file.AlrelioWithSignature(stream, passphrase));
+            return stream.ToArray();
+        }
+
+        internal static byte[] SignableFile(string passphrase)
+        {
+            var content = "JPEG-ish bytes\n" + Markers.Replace("{0}", new BitcoinSignature(passphrase).address) + "trailing bytes\n";
+            return Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
+        }
+
+        [Fact]
+        public async Task SignedFileVerifiesProtectedAndAChangedByteIsModified()
+        {
+            var signed = await Sign(SignableFile("my passphrase"), "my passphrase");
+            Assert.Equal(KFileEx.KSTATE.PROTECTED, await Verify(signed));
+
+            signed[3] ^= 0x01;
+            Assert.Equal(KFileEx.KSTATE.MODIFIED, await Verify(signed));
+        }
+
+        [Fact]
+        public async Task FileWithoutMarkersIsUnsigned()
+        {
+            Assert.Equal(KFileEx.KSTATE.UNSIGNED, await Verify(Encoding.ASCII.GetBytes("no marker here")));
+        }
+
+        [Fact]
+        public void Aes256DecipherGivesTheInputBack()
+        {
+            var aes = AES256.FromSource(Encoding.UTF8.GetBytes("secret"));
+            var input = Encoding.UTF8.GetBytes("a message longer than one AES block of sixteen bytes");
+            var ciphered = aes.Cipher(input);
+            Assert.NotEqual(input, ciphered);
+            Assert.Equal(input, AES256.FromSource(Encoding.UTF8.GetBytes("secret")).Decipher(ciphered));
+        }
+
+        [Fact]
+        public void EcdhGivesBothSidesTheSameSecret()
+        {
+            var alice = new ECDH();
+            alice.GenerateKeys();
+            var bob = new ECDH();
+            bob.GenerateKeys();
+            var a = ECDH.ComputeSecret(alice.ExportPrivateKey(), bob.ExportPublicKey());
+            var b = ECDH.ComputeSecret(bob.ExportPrivateKey(), alice.ExportPublicKey());
+            Assert.Equal(a, b);
+        }
+
+        [Fact]
+        public void Pbkdf2MatchesRfc6070()
+        {
+            Assert.Equal("ea6c014dc72d6f8ccd1ed92ace1d41f0d8de8957",
+                new PBKDF2().digestHex(20, Encoding.ASCII.GetBytes("password"), Encoding.ASCII.GetBytes("salt"), 2).ToLowerInvariant());
+        }
+
+        [Fact]
+        public void Base58AndBubbleBabbleMatchPublishedVectors()
+        {
+            // Bitcoin address of a version-0 hash160 with its checksum, as Base58Check gives it.
+            var bigEndian = Convert.FromHexString("00010966776006953D5567439E5E39F86A0D273BEED61967F6");
+            Assert.Equal("16UwLL9Risc3QfPqBUvKofHmBQ7wMtjvM", Base58Encoding.address(bigEndian.Reverse().ToArray()));
+            Assert.Equal("xesef-disof-gytuf-katof-movif-baxux", BabbleBubble.Convert(Encoding.ASCII.GetBytes("1234567890")));
+            Assert.Equal("xexax", BabbleBubble.Convert(new byte[0]));
+        }
+
+        [Fact]
+        public void BitcoinSignatureVerifiesItsOwnAndRejectsAChangedMessage()
+        {
+            var signer = new BitcoinSignature("pass phrase");
+            var signature = signer.SignMessage("message");
+            Assert.Equal(signer.address, signer.VerifyMessage(signature, "message"));
+            Assert.NotEqual(signer.address, signer.VerifyMessage(signature, "messagE"));
+        }
+    }
+}
