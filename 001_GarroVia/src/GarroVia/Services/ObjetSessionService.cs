@@ -5,7 +5,7 @@ using PhotoProof.Configs;
 using GarroVia.Models;
 using PhotoProof;
 using Xamarin.Forms;
-using PhotoProof.Configs.Consts;
+using static PhotoProof.Configs.Consts;
 using GarroVia.Localization;
 using System.Net.Http;
 using GarroVia.Exceptions;
@@ -214,7 +214,7 @@ namespace GarroVia.Services
                 throw new NullReferenceException("ObjectSessionService: Objet is null, can't delete picture");
             }
 
-            if (CurrentObjet.PhotosList.Count == 0)
+            if (CurrentObjet.DocumentsList.Count == 0)
             {
                 return;
             }
@@ -656,6 +656,7 @@ namespace GarroVia.Services
                     resultResponse.RemainingSecuriserCredits,
                     resultResponse.RemainingExpertiserCredits,
                     resultResponse.RemaningValoriserCredits,
+                    resultResponse.RemaningAjouterPieceCredits,
                     resultResponse.RemainingSecuriserTransportCredits,
                     resultResponse.RemainingExpertiserTransportCredits);
             }
@@ -688,7 +689,7 @@ namespace GarroVia.Services
         /// <param name="transportStatus">État de transport</param>
         /// <returns></returns>
         public bool ContainsPhotoTransportStatus(string transportStatus) {
-            if (CurrentObjet == null && CurrentObjet.Type != 2) {
+            if (CurrentObjet == null || CurrentObjet.Type != 2) {
                 throw new ArgumentNullException();
             }
             if (CurrentObjet.PhotosList.Where(photo => photo.TransportStatus == transportStatus).Count() > 0) {

@@ -392,7 +392,7 @@ namespace GarroVia.Services
             bool success = false;
             try
             {
-                success = await RestService.Instance.UpdatePhoneNumber(currentInputUser);
+                success = await RestService.Instance.UpdateLang(currentInputUser);
             }
             catch (ApiException ex)
             {
