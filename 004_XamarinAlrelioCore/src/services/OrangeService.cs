@@ -37,13 +37,14 @@ namespace XamarinAlrelioCore.services
             return instance;
         }
 
-        private const string USERINFO_URI = "https://api.orange.com/orangeprofile/fr/v1/userinfo/";
-        private const string CLOUDSPACE_URI = "https://api.orange.com/cloud/v1/freespace";
-        private const string CLOUDUPLOAD_URI = "https://cloudapi.orange.com/cloud/v1/files/content?name={0}";
-		private const string ROOT_FOLDERS_URI = "https://api.orange.com/cloud/v1/folders";
-		private const string FOLDERS_URI = "https://api.orange.com/cloud/v1/folders/{0}";
-		private const string FILES_URI = "https://api.orange.com/cloud/v1/files/{0}";
-		private const string AUTHENTICATION_URI = "https://api.orange.com/openidconnect/fr/v1/authorize?scope={0}&response_type=code&client_id={1}&state={2}&redirect_uri={3}&display=popup&prompt={4}";
+        private static readonly string ORANGE_API = Environment.GetEnvironmentVariable("ORANGE_API_URL");
+        private static readonly string USERINFO_URI = (ORANGE_API ?? "https://api.orange.com") + "/orangeprofile/fr/v1/userinfo/";
+        private static readonly string CLOUDSPACE_URI = (ORANGE_API ?? "https://api.orange.com") + "/cloud/v1/freespace";
+        private static readonly string CLOUDUPLOAD_URI = (ORANGE_API ?? "https://cloudapi.orange.com") + "/cloud/v1/files/content?name={0}";
+		private static readonly string ROOT_FOLDERS_URI = (ORANGE_API ?? "https://api.orange.com") + "/cloud/v1/folders";
+		private static readonly string FOLDERS_URI = (ORANGE_API ?? "https://api.orange.com") + "/cloud/v1/folders/{0}";
+		private static readonly string FILES_URI = (ORANGE_API ?? "https://api.orange.com") + "/cloud/v1/files/{0}";
+		private static readonly string AUTHENTICATION_URI = (ORANGE_API ?? "https://api.orange.com") + "/openidconnect/fr/v1/authorize?scope={0}&response_type=code&client_id={1}&state={2}&redirect_uri={3}&display=popup&prompt={4}";
         /// <summary>
         /// Both this and REDIRECT_URL are built on RestApi.BASE, so sign-in and refresh pass
         /// through the app's backend.

@@ -18,7 +18,7 @@ namespace XamarinAlrelioCore.services
 	public class RestApi
 	{
 		static private string HOST = "api.docproof.example";
-		public static string BASE = "https://" + HOST;
+		public static string BASE = Environment.GetEnvironmentVariable("ALRELIO_API_URL") ?? "https://" + HOST;
 		static private string AUTHENTICATE = BASE + "/rest/authenticate";
 		/// <summary>
 		/// {0} is filled with a path suffix, e.g. string.Format(USERS, "/find") gives BASE +

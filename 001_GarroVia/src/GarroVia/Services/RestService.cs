@@ -24,7 +24,7 @@ namespace GarroVia.Services
         /// once, when the class is first initialised, so changing HOST later does not change them.
         /// </summary>
         public static String HOST = "app-backend.example";
-        private static String BASEURL = "https://"+HOST+"/api/v1";
+        private static String BASEURL = (Environment.GetEnvironmentVariable("GARROVIA_API_URL") ?? "https://"+HOST)+"/api/v1";
         private static String USERURL = BASEURL + "/user";
         private static String CREDITSURL = USERURL + "/details";
         private static String UPDATEURL = USERURL + "/update";
