@@ -6,9 +6,6 @@ using Plugin.Geolocator;
 
 using XamarinAlrelioCore.crypto;
 using XamarinAlrelioCore.signer;
-using XamarinAlrelioCore.database;
-using XamarinAlrelioCore.helpers;
-using XamarinAlrelioCore.rest;
 using XamarinAlrelioCore.representations;
 
 namespace PhotoProofLibrary
@@ -21,6 +18,10 @@ namespace PhotoProofLibrary
 		/// <summary>
 		/// represent status of the file after keeexing it
 		/// </summary>
+		// 001's names: OK, Trusted = KEEEXED; TIMESTAMP_FOUND, Timestamped = TIMESTAMPED; TIMESTAMP_NOT_FOUND, Error =
+		// CANNOTTIMESTAMP; TIMESTAMP_IS_BEING_RETRIVED, Processing = NOCONNECTION; TIMESTAMP_NOT_YET_REGISTERED, Added =
+		// TIMESTAMPINPROGRESS; FILE_ALTERED_AFTER_TIMESTAMP = MODIFIED; FILE_CHECKSUM_DOES_NOT_MATCH_WITH_TIMESTAMP =
+		// INVALIDSIGNATURE; NotKeeexed = CANNOTKEEEX.
 		public enum StatusCode
 		{
 			NONLOGINUSER, ORIGINAL, ADDEDMETADATA, CANNOTADDMETADATA,

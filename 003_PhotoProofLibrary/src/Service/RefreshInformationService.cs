@@ -91,11 +91,11 @@ namespace PhotoProofLibrary.Service
             // Only ALRELIO and ORANGE are handled. Any other type leaves IsTokenRefreshed unchanged.
             switch (LoggedUser.Type)
             {
-                case LoggedUser.UserType.ALRELIO:
+                case LoggedUser.UserType.Alrelio:
                     restApi.token = LoggedUser.AlrelioToken.token;
                     IsTokenRefreshed = true;
                     break;
-                case LoggedUser.UserType.ORANGE:
+                case LoggedUser.UserType.Orange:
                     orangeService.SetToken(LoggedUser.OrangeToken);
                     try
                     {
@@ -128,8 +128,8 @@ namespace PhotoProofLibrary.Service
                 // token.
                 if (_User != null && !string.IsNullOrEmpty( RestApi.GetInstance().token))
                 {
-                    if ((_User.Type.Equals(XamarinAlrelioCore.representations.LoggedUser.UserType.ORANGE) && _User.OrangeToken != null)
-                        || (_User.Type.Equals(XamarinAlrelioCore.representations.LoggedUser.UserType.ALRELIO) && _User.AlrelioToken != null))
+                    if ((_User.Type.Equals(XamarinAlrelioCore.representations.LoggedUser.UserType.Orange) && _User.OrangeToken != null)
+                        || (_User.Type.Equals(XamarinAlrelioCore.representations.LoggedUser.UserType.Alrelio) && _User.AlrelioToken != null))
                     {
 
                         // Not awaited, so Refresh returns before any credits arrive.
@@ -158,7 +158,7 @@ namespace PhotoProofLibrary.Service
                     if (_User != null)
                     {
 
-                        if (_User.Type.Equals(XamarinAlrelioCore.representations.LoggedUser.UserType.ORANGE)
+                        if (_User.Type.Equals(XamarinAlrelioCore.representations.LoggedUser.UserType.Orange)
                         && _User.OrangeToken != null)
                         {
                             OrangeCloudSpace orangeCloudSpace = await OrangeService.GetInstance().GetCloudSpace();

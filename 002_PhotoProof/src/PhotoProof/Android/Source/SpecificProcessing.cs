@@ -42,7 +42,7 @@ namespace PhotoProof.Android.Source
 
 
         /// <summary>
-        /// Writes the signing address and description into EXIF. Any exception sets META_FAILED
+        /// Writes the signing address and description into EXIF. Any exception sets CANNOTADDMETADATA
         /// instead of throwing.
         /// </summary>
         ProcessingFile ISpecificProcessing.AddMetadataToFile(ProcessingFile processingFile)
@@ -86,12 +86,12 @@ namespace PhotoProof.Android.Source
 
                 exif.SaveAttributes();
 
-                // META is set only after SaveAttributes succeeds.
-                processingFile.Status = ProcessingFile.StatusCode.META;
+                // ADDEDMETADATA is set only after SaveAttributes succeeds.
+                processingFile.Status = ProcessingFile.StatusCode.ADDEDMETADATA;
             }
             catch (System.Exception e)
             {
-                processingFile.Status = ProcessingFile.StatusCode.META_FAILED;
+                processingFile.Status = ProcessingFile.StatusCode.CANNOTADDMETADATA;
             }
 
             return processingFile;
@@ -99,8 +99,8 @@ namespace PhotoProof.Android.Source
         }
 
         /// <summary>
-        /// Only ADDED_TO_BLOCKCHAIN counts as success; every other state and any exception give
-        /// ALRELIO_FAILED.
+        /// Only PROTECTED counts as success; every other state and any exception give
+        /// CANNOTKEEEX.
         /// </summary>
         async Task<ProcessingFile> ISpecificProcessing.AlreLioFile(ProcessingFile processingFile)
         {
@@ -109,26 +109,26 @@ namespace PhotoProof.Android.Source
             {
                 var file = new inherite.KxFile(processingFile.FilePath);
 
-                if ((await file.AlrelioWithSignature(Settings.BitcoinSignaturePassPhrase)).Equals(KFileEx.KSTATE.ADDED_TO_BLOCKCHAIN))
+                if ((await file.AlrelioWithSignature(Settings.BitcoinSignaturePassPhrase)).Equals(KFileEx.KSTATE.PROTECTED))
                 {
                     processingFile.Idx = file.metadata.mainIdx;
                     processingFile.BtcId = file.metadata.btcId;
-                    processingFile.Status = ProcessingFile.StatusCode.ALRELIO;
+                    processingFile.Status = ProcessingFile.StatusCode.KEEEXED;
                 }
                 else
                 {
-                    processingFile.Status = ProcessingFile.StatusCode.ALRELIO_FAILED;
+                    processingFile.Status = ProcessingFile.StatusCode.CANNOTKEEEX;
                 }
             }catch(System.Exception e)
             {
-                processingFile.Status = ProcessingFile.StatusCode.ALRELIO_FAILED;
+                processingFile.Status = ProcessingFile.StatusCode.CANNOTKEEEX;
             }
 
             return processingFile;
         }
 
         /// <summary>
-        /// Without a logged-in user and auth token the step is skipped with status NONE, not marked
+        /// Without a logged-in user and auth token the step is skipped with status NONLOGINUSER, not marked
         /// as failed.
         /// </summary>
         async Task<ProcessingFile> ISpecificProcessing.TimestampFile(ProcessingFile processingFile)
@@ -140,7 +140,7 @@ namespace PhotoProof.Android.Source
             var rs = GarroVia.Services.RestService.Instance;
             if (user == null || user.AuthToken == null)
             {
-                processingFile.Status = ProcessingFile.StatusCode.NONE;
+                processingFile.Status = ProcessingFile.StatusCode.NONLOGINUSER;
                 return processingFile;
             }
 
@@ -155,13 +155,13 @@ namespace PhotoProof.Android.Source
             }
             catch (System.Exception e)
             {
-                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMP_FAILED;
+                processingFile.Status = ProcessingFile.StatusCode.CANNOTTIMESTAMP;
                 return processingFile;
             }
 
             if (secuResponse != null)
             {
-                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMP;
+                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMPED;
                 // Only the first timestamp of the response is kept.
                 processingFile.Timestamp = new TimestampResponse
                 {
@@ -175,7 +175,7 @@ namespace PhotoProof.Android.Source
             }
             else
             {
-                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMP_FAILED;
+                processingFile.Status = ProcessingFile.StatusCode.CANNOTTIMESTAMP;
             }
 
             return processingFile;
@@ -197,7 +197,7 @@ namespace PhotoProof.Android.Source
             }
             catch (System.Exception e)
             {
-                processingFile.Status = ProcessingFile.StatusCode.ADD_GALLERY_FAILED;
+                processingFile.Status = ProcessingFile.StatusCode.CANNOTADDTOLIBRARY;
             }
             // Add the file to the device
             AddToStandardLibrary(processingFile);
@@ -284,7 +284,7 @@ namespace PhotoProof.Android.Source
             // Location and timestamp outcome are encoded in the file name, so this must run after
             // the timestamp step.
             var islocationok = procFile.Location.Status == KXLocation.StatusCode.OK;
-            var iskeeexok = procFile.Status == ProcessingFile.StatusCode.TIMESTAMP;
+            var iskeeexok = procFile.Status == ProcessingFile.StatusCode.TIMESTAMPED;
             var filename = procFile.BuildFileName(filenamePart, islocationok, iskeeexok);
             var filePath = Path.Combine(dir, filename);
 
@@ -302,7 +302,7 @@ namespace PhotoProof.Android.Source
 
             // Auto upload only for this user type with sharing enabled; the stream opened here is
             // handed to the upload service.
-            if (user != null && user.Type == LoggedUser.UserType.OC && Settings.OrangeCloudAutoShare)
+            if (user != null && user.Type == LoggedUser.UserType.Orange && Settings.OrangeCloudAutoShare)
             {
                 FileProcessingService processingService = FileProcessingService.Instance;
                 UploadingFile uploadingFile = new UploadingFile
@@ -314,7 +314,7 @@ namespace PhotoProof.Android.Source
 
                 processingService.AddFileToUpload(uploadingFile);
             }
-            else if ( user != null && user.Type == LoggedUser.UserType.PATRIMONIA )
+            else if ( user != null && user.Type == LoggedUser.UserType.Alrelio )
             {
                 PhotoProofLibrary.Service.RefreshInformationService.Instance.Refresh();
             }
@@ -485,17 +485,17 @@ namespace PhotoProof.Android.Source
 
             switch(await file.Verify())
             {
-                case KFileEx.KSTATE.LOCAL:
-                    processingFile.Status = ProcessingFile.StatusCode.VERIFIED_LOCAL;
+                case KFileEx.KSTATE.VALID:
+                    processingFile.Status = ProcessingFile.StatusCode.INVALIDSIGNATURE;
                     break;
-                case KFileEx.KSTATE.BLOCKCHAIN:
-                    processingFile.Status = ProcessingFile.StatusCode.VERIFIED_BLOCKCHAIN;
+                case KFileEx.KSTATE.INVALID_SIGNATURE:
+                    processingFile.Status = ProcessingFile.StatusCode.INVALIDSIGNATURE;
                     break;
-                case KFileEx.KSTATE.FALSIFIED:
-                    processingFile.Status = ProcessingFile.StatusCode.VERIFIED_FALSIFIED;
+                case KFileEx.KSTATE.MODIFIED:
+                    processingFile.Status = ProcessingFile.StatusCode.MODIFIED;
                     break;
-                case KFileEx.KSTATE.ADDED_TO_BLOCKCHAIN:
-                    processingFile.Status = ProcessingFile.StatusCode.ALRELIO;
+                case KFileEx.KSTATE.PROTECTED:
+                    processingFile.Status = ProcessingFile.StatusCode.KEEEXED;
                     processingFile.Idx = file.metadata.mainIdx;
                     processingFile.BtcId = file.metadata.btcId;
                     // Provisional value; the location is replaced from the embedded metadata at
@@ -505,7 +505,7 @@ namespace PhotoProof.Android.Source
 
                     if (String.IsNullOrEmpty(file.metadata.GetPhotoProofLocationLatitude()))
                     {
-                        processingFile.Location.Status = KXLocation.StatusCode.UNKNOWN;
+                        processingFile.Location.Status = KXLocation.StatusCode.UNINITIALIZED;
                     }                      
 
                     references = file.metadata.references.FindAll(obj => {
@@ -543,7 +543,7 @@ namespace PhotoProof.Android.Source
 
         /// <summary>
         /// Rebuilds a location from the embedded header. Coordinates are read only for MOCK and OK;
-        /// any unknown status gives UNKNOWN.
+        /// any unknown status gives UNINITIALIZED.
         /// </summary>
         private KXLocation GetLocationFromKXMetadata(KMetadata metadata)
         {
@@ -596,7 +596,7 @@ namespace PhotoProof.Android.Source
                 default:
                     return new KXLocation()
                     {
-                        Status = KXLocation.StatusCode.UNKNOWN
+                        Status = KXLocation.StatusCode.UNINITIALIZED
                     };
             }
 
@@ -623,8 +623,8 @@ namespace PhotoProof.Android.Source
 
         #region TIMESTAMP CRAP
         /// <summary>
-        /// No response gives TIMESTAMP_FAILED; a response without url means the proof is still
-        /// pending (BLOCKCHAIN_QUERY).
+        /// No response gives CANNOTTIMESTAMP; a response without url means the proof is still
+        /// pending (TIMESTAMPINPROGRESS).
         /// </summary>
         async Task<ProcessingFile> ISpecificProcessing.GetTimestamp(ProcessingFile processingFile)
         {
@@ -643,15 +643,15 @@ namespace PhotoProof.Android.Source
 
             if (resp == null)
             {
-                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMP_FAILED;
+                processingFile.Status = ProcessingFile.StatusCode.CANNOTTIMESTAMP;
             }
             else if (resp.url == null)
             {
-                processingFile.Status = ProcessingFile.StatusCode.BLOCKCHAIN_QUERY;
+                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMPINPROGRESS;
             }
             else
             {
-                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMP;
+                processingFile.Status = ProcessingFile.StatusCode.TIMESTAMPED;
             }
 
             
