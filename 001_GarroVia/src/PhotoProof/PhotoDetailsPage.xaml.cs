@@ -8,8 +8,6 @@ using PhotoProofLibrary;
 using Rg.Plugins.Popup.Services;
 using PhotoProofLibrary.Args;
 using Plugin.Settings;
-using PhotoProof.Utils;
-using PhotoProof.Resx;
 using GarroVia.Localization;
 using GarroVia.Interfaces;
 using GarroVia;
@@ -119,9 +117,9 @@ namespace PhotoProof {
 			Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
 
 				DetailsPopupButton.IsEnabled = true;
-				// A file whose timestamp is still being retrieved is shown as having no connection
-				// instead of a timestamp state.
-				if (e.File.Status != ProcessingFile.StatusCode.TIMESTAMP_IS_BEING_RETRIVED) {
+				// A file whose timestamp could not be fetched (NOCONNECTION) is shown as having no
+				// connection instead of a timestamp state.
+				if (e.File.Status != ProcessingFile.StatusCode.NOCONNECTION) {
 					SetTimestamp(e.File);
 				} else {
 					SetNoConnection();
@@ -164,14 +162,14 @@ namespace PhotoProof {
 		// Fill in Status for Timestamp
 		public void SetTimestamp(ProcessingFile processingFile)
 		{
-			if (processingFile.Status == ProcessingFile.StatusCode.TIMESTAMP_NOT_FOUND) {
+			if (processingFile.Status == ProcessingFile.StatusCode.CANNOTTIMESTAMP) {
 				TimestampStatus.Source = ImageSource.FromFile("timestamp_red.png");
 
 			} else {
 				// Stored for the view-timestamp button; it is set only when the status is not
-				// TIMESTAMP_NOT_FOUND, so before that the button opens a null URL.
+				// CANNOTTIMESTAMP, so before that the button opens a null URL.
 				timestampUrl = processingFile.Timestamp.url;
-				if (processingFile.Status == ProcessingFile.StatusCode.TIMESTAMP_FOUND &&
+				if (processingFile.Status == ProcessingFile.StatusCode.TIMESTAMPED &&
 				    processingFile.Timestamp.downloadUrl != null &&
 				    processingFile.Timestamp.transactionId != null) {
 
@@ -184,13 +182,13 @@ namespace PhotoProof {
 
 		public void SetLocation(ProcessingFile file)
 		{
-			// A missing location, an unknown status or HAS all show orange; only NO_HAS shows red
+			// A missing location, UNINITIALIZED or UNAVAILABLE all show orange; only MOCK shows red
 			// and every other status shows green.
 			if (file.Location == null
-			    || file.Location.Status == KXLocation.StatusCode.UNKWON
-			    || file.Location.Status == KXLocation.StatusCode.HAS) {
+			    || file.Location.Status == KXLocation.StatusCode.UNINITIALIZED
+			    || file.Location.Status == KXLocation.StatusCode.UNAVAILABLE) {
 				LocationStatus.Source = ImageSource.FromFile("location_orange.png");
-			} else if (file.Location.Status == KXLocation.StatusCode.NO_HAS) {
+			} else if (file.Location.Status == KXLocation.StatusCode.MOCK) {
 				LocationStatus.Source = ImageSource.FromFile("location_red.png");
 			} else {
 				LocationStatus.Source = ImageSource.FromFile("location_green.png");
@@ -200,10 +198,10 @@ namespace PhotoProof {
 		// Fill in Status for Integrity
 		public void SetIntegrity(ProcessingFile file)
 		{
-			// Only OK shows the certified badge and category icon; statuses not listed here leave
+			// Only KEEEXED shows the certified badge and category icon; statuses not listed here leave
 			// the integrity icon unchanged.
 			switch (file.Status) {
-                case ProcessingFile.StatusCode.OK:
+                case ProcessingFile.StatusCode.KEEEXED:
                     VerificationStatus.Source = ImageSource.FromFile("integrity_green.png");
                     CertifiedImage.IsVisible = true;
                     CategoryImage.IsVisible = true;
@@ -223,13 +221,13 @@ namespace PhotoProof {
 						CategoryImage.Source = "situations_misc.png";
                     }
                     break;
-                case ProcessingFile.StatusCode.FILE_ALTERED_AFTER_TIMESTAMP:
+                case ProcessingFile.StatusCode.MODIFIED:
 					VerificationStatus.Source = ImageSource.FromFile("integrity_red.png");
                     break;
-                case ProcessingFile.StatusCode.FILE_CHECKSUM_DOES_NOT_MATCH_WITH_TIMESTAMP:
+                case ProcessingFile.StatusCode.INVALIDSIGNATURE:
 					VerificationStatus.Source = ImageSource.FromFile("integrity_red.png");
                     break;
-                case ProcessingFile.StatusCode.TIMESTAMP_NOT_YET_REGISTERED:
+                case ProcessingFile.StatusCode.ORIGINAL:
 					VerificationStatus.Source = ImageSource.FromFile("integrity_red.png");
                     break;
 

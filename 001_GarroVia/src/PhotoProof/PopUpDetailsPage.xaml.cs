@@ -12,7 +12,6 @@ using Rg.Plugins.Popup.Pages;
 
 namespace PhotoProof
 {
-	[XamlFilePath("Pages/Photos/PopUpDetailsPage.xaml")]
 	public partial class PopUpDetailsPage : PopupPage, ITapLock
     {
 		/// <summary>
@@ -36,7 +35,7 @@ namespace PhotoProof
 
 		/// <summary>
 		/// Fills the three status rows from one file. Timestamp details are only read once the file
-		/// has left the Processing state; while processing the row shows the no-connection message
+		/// is not NOCONNECTION; without a connection the row shows the no-connection message
 		/// instead.
 		/// </summary>
 		public PopUpDetailsPage(ProcessingFile processingFile)
@@ -54,7 +53,7 @@ namespace PhotoProof
 			SetLocation(processingFile);
 
 			// Set Timestamp
-			if (processingFile.Status != ProcessingFile.StatusCode.Processing) // Not Processing
+			if (processingFile.Status != ProcessingFile.StatusCode.NOCONNECTION) // Not NOCONNECTION
 				SetTimestamp(processingFile);
 			else
 			    SetNoConnection();
@@ -73,7 +72,7 @@ namespace PhotoProof
         }
 
         /// <summary>
-        /// Shown in orange with a warning icon while the file is still processing.
+        /// Shown in orange with a warning icon when the timestamp could not be fetched.
         /// </summary>
         public void SetNoConnection()
         {
@@ -86,12 +85,12 @@ namespace PhotoProof
         /// <summary>
         /// Picks one of four states in order: none or error (red), blockchain and TSA (green, with
         /// view button), TSA only, blockchain only, otherwise still in progress (orange). Branch
-        /// order matters: the first test needs both URLs and the Timestamped status.
+        /// order matters: the first test needs both URLs and the TIMESTAMPED status.
         /// </summary>
         public void SetTimestamp(ProcessingFile processingFile)
 		{
 			// No Timestamp
-            if (processingFile.Status == ProcessingFile.StatusCode.Error || processingFile.Timestamp == null)
+            if (processingFile.Status == ProcessingFile.StatusCode.CANNOTTIMESTAMP || processingFile.Timestamp == null)
 			{
                 TimestampLabel.Text = Loc.PUDP_TS_No;
 				TimestampLabel.TextColor = Red;
@@ -104,7 +103,7 @@ namespace PhotoProof
                 timestampUrl = processingFile.Timestamp.url;
 
                 // Timestamp OK and Download Url OK so Blockchain And TSA timestamp
-                if (processingFile.Status == ProcessingFile.StatusCode.Timestamped && processingFile.Timestamp.downloadUrl != null && processingFile.Timestamp.tsaUrl != null)
+                if (processingFile.Status == ProcessingFile.StatusCode.TIMESTAMPED && processingFile.Timestamp.downloadUrl != null && processingFile.Timestamp.tsaUrl != null)
 				{
 					long date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks;
 					// Timestamp is milliseconds since the Unix epoch; times 10000 gives ticks (100
@@ -166,19 +165,19 @@ namespace PhotoProof
 		}
 
 		/// <summary>
-		/// Missing location, Error and None all count as lost (orange); Faked is red; any other
+		/// Missing location, UNAVAILABLE and UNINITIALIZED all count as lost (orange); MOCK is red; any other
 		/// status shows coordinates and the map.
 		/// </summary>
 		public void SetLocation(ProcessingFile file)
 		{
 			// Location Lost
-            if (file.Location == null || file.Location.Status == KXLocation.StatusCode.Error || file.Location.Status == KXLocation.StatusCode.None)
+            if (file.Location == null || file.Location.Status == KXLocation.StatusCode.UNAVAILABLE || file.Location.Status == KXLocation.StatusCode.UNINITIALIZED)
 			{
 				LocationLabel.Text = Loc.PUDP_GPS_Ko;
 				LocationLabel.TextColor = Orange;
 				LocationStatus.Source = ImageSource.FromFile("location_orange.png");
 			}
-			else if (file.Location.Status == KXLocation.StatusCode.Faked)
+			else if (file.Location.Status == KXLocation.StatusCode.MOCK)
 			{
                 LocationLabel.Text = Loc.PUDP_GPS_MaybeFake;
 				LocationLabel.TextColor = Red;
@@ -225,7 +224,7 @@ namespace PhotoProof
 		}
 
 		/// <summary>
-		/// Every status that reaches a verdict other than Modified, InvalidSignature or NotKeeexed
+		/// Every status that reaches a verdict other than MODIFIED, INVALIDSIGNATURE or CANNOTKEEEX
 		/// shows the green "ok" text with the first 17 characters of Idx; Substring throws if Idx
 		/// is shorter than 17. Unlisted statuses leave the row untouched.
 		/// </summary>
@@ -234,42 +233,42 @@ namespace PhotoProof
 			// Check file integrity 
 			switch (file.Status)
 			{
-			case ProcessingFile.StatusCode.Added:
+			case ProcessingFile.StatusCode.TIMESTAMPINPROGRESS:
                 VerificationLabel.Text = String.Format(Loc.PUDP_KX_Ok, file.Idx.Substring(0, 17));
 				VerificationLabel.TextColor = Green;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_green.png");
 				break;
-			case ProcessingFile.StatusCode.Timestamped:
+			case ProcessingFile.StatusCode.TIMESTAMPED:
                 VerificationLabel.Text = String.Format(Loc.PUDP_KX_Ok, file.Idx.Substring(0, 17));
 				VerificationLabel.TextColor = Green;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_green.png");
 				break;
-			case ProcessingFile.StatusCode.Error:
+			case ProcessingFile.StatusCode.CANNOTTIMESTAMP:
                 VerificationLabel.Text = String.Format(Loc.PUDP_KX_Ok, file.Idx.Substring(0, 17));
 				VerificationLabel.TextColor = Green;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_green.png");
 				break;
-			case ProcessingFile.StatusCode.Processing:
+			case ProcessingFile.StatusCode.NOCONNECTION:
                 VerificationLabel.Text = String.Format(Loc.PUDP_KX_Ok, file.Idx.Substring(0, 17));
 				VerificationLabel.TextColor = Green;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_green.png");
 				break;
-			case ProcessingFile.StatusCode.Trusted:
+			case ProcessingFile.StatusCode.KEEEXED:
                 VerificationLabel.Text = String.Format(Loc.PUDP_KX_Ok, file.Idx.Substring(0, 17));
 				VerificationLabel.TextColor = Green;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_green.png");
            		break;
-			case ProcessingFile.StatusCode.Modified:
+			case ProcessingFile.StatusCode.MODIFIED:
                 VerificationLabel.Text = Loc.PUDP_KX_Modified;
 				VerificationLabel.TextColor = Red;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_red.png");
 				break;
-			case ProcessingFile.StatusCode.InvalidSignature:
+			case ProcessingFile.StatusCode.INVALIDSIGNATURE:
                 VerificationLabel.Text = Loc.PUDP_KX_InvalidSignature;
 				VerificationLabel.TextColor = Red;
 				VerificationStatus.Source = ImageSource.FromFile("integrity_red.png");
 				break;
-			case ProcessingFile.StatusCode.NotKeeexed:
+			case ProcessingFile.StatusCode.CANNOTKEEEX:
 				{
                     VerificationLabel.Text = Loc.PUDP_KX_NotKeeexed;
 					VerificationLabel.TextColor = Red;

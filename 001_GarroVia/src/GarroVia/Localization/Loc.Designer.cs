@@ -62,6 +62,13 @@ namespace GarroVia.Localization
         public static string ForgotPassword_Error_Message => ResourceManager.GetString("ForgotPassword_Error_Message", Culture);
         public static string ForgotPassword_Ok_Message => ResourceManager.GetString("ForgotPassword_Ok_Message", Culture);
         public static string ForgotPassword_Ok_Title => ResourceManager.GetString("ForgotPassword_Ok_Title", Culture);
+        public static string Help_Expertiser_Text => ResourceManager.GetString("Help_Expertiser_Text", Culture);
+        public static string Help_Objet_Text => ResourceManager.GetString("Help_Objet_Text", Culture);
+        public static string Help_Photo_Text => ResourceManager.GetString("Help_Photo_Text", Culture);
+        public static string Help_Securiser_Text => ResourceManager.GetString("Help_Securiser_Text", Culture);
+        public static string Help_Text => ResourceManager.GetString("Help_Text", Culture);
+        public static string Help_Title => ResourceManager.GetString("Help_Title", Culture);
+        public static string Help_Valoriser_Text => ResourceManager.GetString("Help_Valoriser_Text", Culture);
         public static string Loading => ResourceManager.GetString("Loading", Culture);
         public static string Login_Cannot_Message => ResourceManager.GetString("Login_Cannot_Message", Culture);
         public static string MainPage_NoValue => ResourceManager.GetString("MainPage_NoValue", Culture);

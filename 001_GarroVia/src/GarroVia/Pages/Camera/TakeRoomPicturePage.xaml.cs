@@ -13,7 +13,6 @@ using Loc = GarroVia.Localization.Loc;
 
 using PhotoProofLibrary;
 using PhotoProofLibrary.Args;
-using PhotoProofLibrary.Exceptions;
 
 namespace GarroVia.Pages.Camera
 {

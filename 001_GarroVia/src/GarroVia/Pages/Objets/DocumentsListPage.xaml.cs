@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GarroVia.ViewModels;
 using GarroVia.Services;
 using GarroVia.Models;
 using GarroVia.Localization;

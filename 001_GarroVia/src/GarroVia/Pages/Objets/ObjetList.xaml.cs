@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using GarroVia.ViewModels;
 using GarroVia.Services;
 using GarroVia.Models;
 using GarroVia.Localization;
