@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace GarroVia.Tests
+{
+    [CollectionDefinition("Server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    /// <summary>
+    /// Starts the server stand-in (stubs/Servers, built with the tests) on a free port of 127.0.0.1,
+    /// points GARROVIA_API_URL, ALRELIO_API_URL and ORANGE_API_URL at it before any client is used,
+    /// and stops it after the "Server" collection. State is shared: use a new email in each test.
+    /// </summary>
+    public class ServerFixture : IDisposable
+    {
+        public string Url { get; }
+        private readonly Process process;
+
+        public ServerFixture()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string dir = Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location);
+            string dll = Path.GetFullPath(Path.Combine(dir, "../../../../../stubs/Servers/bin", new DirectoryInfo(dir).Parent.Name, "net10.0/Servers.dll"));
+            process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url) { UseShellExecute = false });
+            foreach (var name in new[] { "GARROVIA_API_URL", "ALRELIO_API_URL", "ORANGE_API_URL" })
+                Environment.SetEnvironmentVariable(name, Url);
+            using (var client = new HttpClient())
+                for (int i = 0; ; i++)
+                {
+                    try
+                    {
+                        if (client.GetAsync(Url + "/purchase/ready").Result.IsSuccessStatusCode) break;
+                    }
+                    catch (AggregateException) when (i < 200 && !process.HasExited)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+        }
+
+        /// <summary>Calls a route of the stand-in, e.g. Post("/test/credits", "{...}").</summary>
+        public HttpResponseMessage Post(string path, string json)
+        {
+            using (var client = new HttpClient())
+                return client.PostAsync(Url + path, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+        }
+
+        public void Dispose()
+        {
+            process.Kill(true);
+            process.Dispose();
+        }
+    }
+}
