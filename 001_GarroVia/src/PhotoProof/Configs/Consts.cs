@@ -57,7 +57,7 @@ namespace PhotoProof.Configs
         {
             static string PURCHASEURL
             {
-                get { return "https://" + RestService.HOST + "/purchase"; }
+                get { return (Environment.GetEnvironmentVariable("GARROVIA_API_URL") ?? "https://" + RestService.HOST) + "/purchase"; }
             }
 
             public static string SECURISER_BUY_URL { get { return PURCHASEURL + "/securiser?token={0}&lang={1}"; } }
