@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -16,26 +17,33 @@ namespace GarroVia.Tests
     }
 
     /// <summary>
-    /// Starts the server stand-in (stubs/Servers, built with the tests) on a free port of 127.0.0.1,
-    /// points GARROVIA_API_URL, ALRELIO_API_URL and ORANGE_API_URL at it before any client is used,
-    /// and stops it after the "Server" collection. State is shared: use a new email in each test.
+    /// Starts the server stand-in (stubs/Servers, built with the tests) on a free port of 127.0.0.1
+    /// for the tests of the "Server" collection and stops it after them. GARROVIA_API_URL,
+    /// ALRELIO_API_URL and ORANGE_API_URL point at it from the load of the test assembly on, since
+    /// the clients read them once. State is shared: use a new email in each test.
     /// </summary>
     public class ServerFixture : IDisposable
     {
-        public string Url { get; }
+        private static string url;
+        public string Url { get { return url; } }
         private readonly Process process;
 
-        public ServerFixture()
+        [ModuleInitializer]
+        internal static void PointClients()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            foreach (var name in new[] { "GARROVIA_API_URL", "ALRELIO_API_URL", "ORANGE_API_URL" })
+                Environment.SetEnvironmentVariable(name, url);
+        }
+
+        public ServerFixture()
+        {
             string dir = Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location);
             string dll = Path.GetFullPath(Path.Combine(dir, "../../../../../stubs/Servers/bin", new DirectoryInfo(dir).Parent.Name, "net10.0/Servers.dll"));
             process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url) { UseShellExecute = false });
-            foreach (var name in new[] { "GARROVIA_API_URL", "ALRELIO_API_URL", "ORANGE_API_URL" })
-                Environment.SetEnvironmentVariable(name, Url);
             using (var client = new HttpClient())
                 for (int i = 0; ; i++)
                 {
