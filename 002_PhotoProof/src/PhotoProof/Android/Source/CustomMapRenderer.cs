@@ -11,7 +11,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Platform.Android;
 
-
+[assembly: ExportRenderer(typeof(PhotoProof.Source.UI.Gallery.MyMap), typeof(PhotoProof.Android.Source.CustomMapRenderer))]
 namespace PhotoProof.Android.Source
 {
     /// <summary>
