@@ -72,12 +72,14 @@ namespace Realms
         public static Realm GetInstance(RealmConfiguration config)
         {
             var realm = new Realm(config);
-            var file = File.Exists(config.DatabasePath) ? JObject.Parse(File.ReadAllText(config.DatabasePath)) : null;
-            if (file == null)
+            if (!File.Exists(config.DatabasePath))
             {
                 realm.Save();
                 return realm;
             }
+            JObject file;
+            using (var reader = new JsonTextReader(new StringReader(File.ReadAllText(config.DatabasePath))) { DateParseHandling = DateParseHandling.None })
+                file = JObject.Load(reader);
             var objects = (JObject)file["Objects"];
             realm.Load(objects);
             var stored = file.Value<ulong>("SchemaVersion");
