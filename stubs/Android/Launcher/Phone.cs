@@ -38,8 +38,12 @@ namespace AndroidLauncher
         public static Activity Start()
         {
             var type = FindMainLauncher();
-            foreach (var prompt in Prompts.Pending)
-                Prompts.Answer(prompt, null);
+            for (int i = 0; i < 20 && Prompts.Pending.Count > 0; i++)
+            {
+                foreach (var prompt in Prompts.Pending)
+                    Prompts.Answer(prompt, null);
+                Pump();
+            }
             Run(() =>
             {
                 while (PopupNavigation.PopupStack.Count > 0)

@@ -289,7 +289,11 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
+        /// <summary>Comes with the system's opaque field background.</summary>
+        public EditText(Context context) : base(context)
+        {
+            SetBackgroundColor(new Android.Graphics.Color(255, 255, 255, 255));
+        }
     }
 
     public class Button : TextView
