@@ -10,6 +10,7 @@ using XamarinAlrelioCore.exceptions;
 using XamarinAlrelioCore.models;
 using XamarinAlrelioCore.representations;
 using XamarinAlrelioCore.services;
+using Xamarin.Forms;
 using Xunit;
 
 namespace GarroVia.Tests
@@ -50,6 +51,18 @@ namespace GarroVia.Tests
             Assert.NotNull(ann.token);
             Assert.False(await new Authentication().register("Bob", "Lee", ann.email, "other", 1, "FR", "test", false));
             Assert.Equal(KXException.KXExceptionCode.BadUsernameOrPassword, await Fails(() => new Authentication().authenticate(ann.email, "wrong", 1)));
+        }
+
+        [Fact]
+        public async Task AuthenticateAndSaveMakesTheProfileFoldersAndActiveAccount()
+        {
+            AndroidTests.StartApp(false);
+            var ann = await NewAccount();
+            var saved = await new Authentication().authenticateAndSave(ann.email, "pass word", 1);
+            var filesystem = DependencyService.Get<IFilesystem>();
+            Assert.True(Directory.Exists(filesystem.getDBFolder()));
+            Assert.True(Directory.Exists(filesystem.getUserFolder(ann.profileIdx)));
+            Assert.Equal(ann.profileIdx, XamarinAlrelioCore.Helpers.Settings.ActiveAccount);
         }
 
         [Fact]
@@ -146,6 +159,17 @@ namespace GarroVia.Tests
             rest.token = ann.token;
             rest.version = "0.9";
             Assert.Equal(KXException.KXExceptionCode.OldApp, await Fails(() => rest.GetMachines()));
+        }
+
+        [Fact]
+        public async Task ProductsOfACategoryForTheDevicePlatform()
+        {
+            AndroidTests.StartApp(false);
+            await NewAccount();
+            var stamps = await rest.GetIAPProducts("TIMESTAMP");
+            Assert.NotEmpty(stamps);
+            Assert.All(stamps, p => Assert.True(p.Credits.Timestamp > 0 && p.ProductId.StartsWith("android.")));
+            Assert.True((await rest.GetIAPProducts()).Count > stamps.Count);
         }
 
         [Fact]
