@@ -43,7 +43,7 @@ namespace GarroVia.Tests
         {
             string dir = Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location);
             string dll = Path.GetFullPath(Path.Combine(dir, "../../../../../stubs/Servers/bin", new DirectoryInfo(dir).Parent.Name, "net10.0/Servers.dll"));
-            process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --urls " + Url) { UseShellExecute = false });
+            process = Process.Start(new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + dll + "\" --urls " + Url) { UseShellExecute = false });
             using (var client = new HttpClient())
                 for (int i = 0; ; i++)
                 {
