@@ -125,7 +125,8 @@ namespace AndroidLauncher
             if (Closed)
                 text.AppendLine("(the app is closed)");
             foreach (var item in Items())
-                text.AppendLine(item.Line);
+                if (item.Line != null)
+                    text.AppendLine(item.Line.TrimEnd().Replace("\r", "").Replace("\n", " / "));
             foreach (var toast in Prompts.TakeToasts())
                 text.AppendLine("  toast \"" + toast + "\"");
             foreach (var intent in Device.TakeIntents())
@@ -160,7 +161,16 @@ namespace AndroidLauncher
                 }
                 if (!assembly.GetReferencedAssemblies().Any(r => r.Name == "Mono.Android"))
                     continue;
-                foreach (var type in assembly.GetTypes())
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types.Where(t => t != null).ToArray();
+                }
+                foreach (var type in types)
                     if (typeof(Activity).IsAssignableFrom(type) && type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                         return type;
             }
