@@ -96,7 +96,10 @@ namespace AndroidLauncher
                     Run(() => result = Back());
                     break;
                 case "wait":
-                    Pump(double.Parse(argument, CultureInfo.InvariantCulture));
+                    if (double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds) && seconds > 0)
+                        Pump(seconds);
+                    else
+                        result = "wait SECONDS";
                     break;
                 default:
                     result = "unknown command (type NAME TEXT, tap TEXT-or-NAME, back, wait SECONDS, quit)";

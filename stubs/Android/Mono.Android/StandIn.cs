@@ -32,10 +32,21 @@ namespace AndroidStandIn
             }
         }
 
+        static readonly HashSet<Timer> timers = new HashSet<Timer>();
+
         public static void PostDelayed(Action action, TimeSpan delay)
         {
+            // Kept in timers until it fires, since an unreferenced timer may be collected first.
             Timer timer = null;
-            timer = new Timer(_ => { timer.Dispose(); Post(action); }, null, delay, Timeout.InfiniteTimeSpan);
+            lock (timers)
+                timers.Add(timer = new Timer(_ =>
+                {
+                    lock (timers)
+                        timers.Remove(timer);
+                    timer.Dispose();
+                    Post(action);
+                }));
+            timer.Change(delay, Timeout.InfiniteTimeSpan);
         }
 
         /// <summary>
