@@ -10,7 +10,6 @@ namespace PhotoProofLibrary
 {
     public class KXLocation
     {
-	    // 001's names: UNKWON, None = UNINITIALIZED; Faked, NO_HAS = MOCK; Error, HAS = UNAVAILABLE.
 	    public enum StatusCode
 	    {
 		    OK, DISABLED, UNAVAILABLE, MOCK, UNINITIALIZED, SEARCHING, NOTLISTENING
