@@ -141,16 +141,6 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public async Task NewAccountsHaveNoCredits()
-        {
-            await NewAccount();
-            var credits = await rest.RemainingCredits();
-            Assert.Equal(("0", "0"), (credits.alrelio, credits.timestamp));
-            var ann = await NewAccount(",\"alrelio\":5");
-            Assert.Equal("5", (await rest.RemainingCredits()).alrelio);
-        }
-
-        [Fact]
         public async Task TokenCallsMapUnknownTokenAndOldVersion()
         {
             var ann = await NewAccount();

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using Android.Views;
+using AndroidLauncher;
+using PhotoProof.Android.inherite;
+using PhotoProofLibrary;
+using PhotoProofLibrary.Args;
+using PhotoProofLibrary.Interface;
+using PhotoProofLibrary.Service;
+using XamarinAlrelioCore.exceptions;
+using XamarinAlrelioCore.models;
+using XamarinAlrelioCore.representations;
+using XamarinAlrelioCore.services;
+using XamarinAlrelioCore.signature;
+using XamarinAlrelioCore.signer;
+using Xunit;
+
+namespace GarroVia.Tests
+{
+    /// <summary>
+    /// 004 and 003 called as libraries: bulk stamping through 002's KxDirectory, the credit and
+    /// cloud-space refresh, orientation through 002's IOrientation as MainActivity registers it.
+    /// </summary>
+    [Collection("Server")]
+    public class LibraryTests
+    {
+        private const string Passphrase = "folder passphrase";
+        private readonly ServerFixture server;
+        private readonly RestApi rest = RestApi.GetInstance();
+
+        public LibraryTests(ServerFixture server)
+        {
+            this.server = server;
+            rest.version = "1.0.0";
+        }
+
+        /// <summary>A folder of photos holding the marker lines 003's Metadata writes.</summary>
+        private static string Folder(int photos)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "garrovia-library-" + Guid.NewGuid().ToString("N"))).FullName;
+            var user = new LoggedUser { ProfileIdx = "xprofile-idx", Type = LoggedUser.UserType.Alrelio };
+            for (int i = 0; i < photos; i++)
+            {
+                var location = new KXLocation { Status = KXLocation.StatusCode.OK, Latitude = 48.85 + i, Longitude = 2.35, Altitude = 35, Accuracy = 4 };
+                var file = new ProcessingFile(Path.Combine(folder, "photo" + i + ".jpg"), location) { Category = "CAR" };
+                var meta = new Metadata(file, user, new BitcoinSignature(Passphrase).address, false);
+                File.WriteAllBytes(file.FilePath, Encoding.Latin1.GetBytes("\u00ff\u00d8JFIF photo " + i + "\n" + meta.KXMeta + "\n\u00ff\u00d9"));
+            }
+            return folder;
+        }
+
+        private async Task<Credentials> NewAccount(string credits)
+        {
+            string email = Guid.NewGuid().ToString("N") + "@example.org";
+            Assert.True(await new Authentication().register("Ann", "Lee", email, "pass word", 1, "FR", "test", false));
+            server.Post("/test/credits", "{\"email\":\"" + email + "\"" + credits + "}");
+            var credentials = await new Authentication().authenticate(email, "pass word", 1);
+            rest.token = credentials.token;
+            return credentials;
+        }
+
+        private static async Task<T> Raised<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Func<Task> action)
+        {
+            var raised = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EventHandler<T> handler = (s, e) => raised.TrySetResult(e);
+            add(handler);
+            try
+            {
+                await action();
+                return await raised.Task.WaitAsync(TimeSpan.FromSeconds(15));
+            }
+            finally
+            {
+                remove(handler);
+            }
+        }
+
+        private static Task<RefreshedEventArgs> Refreshed(RefreshInformationService service)
+        {
+            return Raised<RefreshedEventArgs>(h => service.Refreshed += h, h => service.Refreshed -= h, service.Refresh);
+        }
+
+        [Fact]
+        public async Task FolderIsVerifiedStampedAndItsTimestampRequestsAccepted()
+        {
+            var folder = new KxDirectory(Folder(3));
+            Assert.Equal(3, folder.Count());
+            await folder.Verify();
+            Assert.All(folder.result, m => Assert.Equal(KFileEx.KSTATE.MODIFIED, m.state));
+            Assert.Empty(folder.GetTimestampRequest());
+
+            await folder.Alrelio();
+            var stamped = folder.result.Skip(3).ToList();
+            Assert.All(stamped, m => Assert.Equal(KFileEx.KSTATE.VALID, m.state));
+            var requests = folder.GetTimestampRequest();
+            Assert.Equal(stamped.Select(m => m.mainIdx), requests.Select(r => r.topicIdx));
+            Assert.All(requests, r => Assert.NotNull(r.btcId));
+
+            await NewAccount(",\"timestamp\":3");
+            foreach (var request in requests)
+                Assert.Equal(request.topicIdx, (await rest.Timestamp(request)).topicIdx);
+        }
+
+        [Fact]
+        public async Task FolderSignedWithPassphraseVerifiesProtectedUntilAFileChanges()
+        {
+            string path = Folder(2);
+            var folder = new KxDirectory(path);
+            await folder.AlrelioWithSignature(Passphrase);
+            Assert.All(folder.result, m => Assert.Equal(KFileEx.KSTATE.PROTECTED, m.state));
+            Assert.All(folder.result, m => Assert.Equal(new BitcoinSignature(Passphrase).address, m.signatures.Single().publicKey));
+
+            string changed = folder.result[0].path;
+            var bytes = File.ReadAllBytes(changed);
+            bytes[5] ^= 0x01;
+            File.WriteAllBytes(changed, bytes);
+            var check = new KxDirectory(path);
+            await check.Verify();
+            Assert.Equal(KFileEx.KSTATE.MODIFIED, check.result.Single(m => m.path == changed).state);
+            Assert.Equal(KFileEx.KSTATE.PROTECTED, check.result.Single(m => m.path != changed).state);
+            Assert.Empty(check.GetTimestampRequest());
+        }
+
+        [Fact]
+        public async Task RefreshReportsTheCreditsOfAnAlrelioUser()
+        {
+            var ann = await NewAccount(",\"timestamp\":4");
+            var service = RefreshInformationService.Instance;
+            service.LoggedUser = new LoggedUser { Type = LoggedUser.UserType.Alrelio, Email = ann.email, ProfileIdx = ann.profileIdx, AlrelioToken = new AlrelioAccessToken { token = ann.token } };
+
+            var refreshed = await Refreshed(service);
+            Assert.Same(service.LoggedUser, refreshed.loggeduser);
+            Assert.Equal("4", refreshed.remainingCredits.timestamp);
+            Assert.Equal(4, service.TimestampLeft);
+        }
+
+        [Fact]
+        public async Task RefreshReportsTheCloudSpaceOfAnOrangeUser()
+        {
+            var orange = OrangeService.GetInstance();
+            string email = Guid.NewGuid().ToString("N") + "@orange.example", location;
+            using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                var form = new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    ["email"] = email, ["password"] = "secret", ["state"] = "PhotoProofOrange_ANDROID", ["redirect_uri"] = orange.RedirectUrl()
+                });
+                location = (await client.PostAsync(server.Url + "/openidconnect/fr/v1/authorize", form)).Headers.Location.ToString();
+            }
+            var token = await orange.DoAuthenticate(location);
+            server.Post("/test/credits", "{\"email\":\"" + email + "\",\"timestamp\":2}");
+            await orange.UploadPhoto("photo.jpg", new MemoryStream(new byte[1000]));
+            var service = RefreshInformationService.Instance;
+            service.LoggedUser = new LoggedUser { Type = LoggedUser.UserType.Orange, Email = email, OrangeToken = token };
+
+            var refreshed = await Refreshed(service);
+            long free = (long)(await orange.GetCloudSpace()).freespace;
+            Assert.Equal(free, refreshed.orangeCloudSpaceLeft);
+            Assert.Equal(free, service.OrangeCloudSpaceLeft);
+            Assert.Equal("2", refreshed.remainingCredits.timestamp);
+        }
+
+        [Fact]
+        public async Task RefreshWithARejectedTokenAndNoCreditsYetIsAnError()
+        {
+            typeof(RefreshInformationService).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var service = RefreshInformationService.Instance;
+            rest.token = "expired";
+            service.LoggedUser = new LoggedUser { Type = LoggedUser.UserType.Alrelio, AlrelioToken = new AlrelioAccessToken { token = "expired" } };
+
+            var error = await Raised<GotErrorEventArgs>(h => service.GotError += h, h => service.GotError -= h, service.Refresh);
+            Assert.IsType<KXException>(error.exception);
+            Assert.Equal(-2, service.TimestampLeft);
+        }
+
+        [Fact]
+        public async Task OrangeRefreshWithAnUnknownRefreshTokenIsNotAuthorized()
+        {
+            var ann = await NewAccount("");
+            OrangeService.GetInstance().SetToken(new OrangeAccessToken { access_token = "old", refresh_token = "unknown", alrelio_token = ann.token });
+            var e = await Assert.ThrowsAsync<KXException>(() => OrangeService.GetInstance().RefreshToken());
+            Assert.Equal(KXException.KXExceptionCode.NotAuthorized, e.Code);
+        }
+
+        [Fact]
+        public void OrientationFollowsTheDeviceWhileStarted()
+        {
+            AndroidTests.StartApp(false);
+            var service = OrientationService.Instance;
+            var changes = new List<OrientationChangedEventArgs>();
+            EventHandler<OrientationChangedEventArgs> handler = (s, e) => changes.Add(e);
+            service.OrientationChanged += handler;
+            try
+            {
+                service.Start();
+                AndroidStandIn.Device.Rotate(SurfaceOrientation.Rotation90);
+                Phone.Pump();
+                var change = Assert.Single(changes);
+                Assert.Equal((Orientation.Portrait, Orientation.Landscape), (change.OldOrientation, change.NewOrientation));
+                Assert.Equal(Orientation.Landscape, service.CurrentOrientation);
+
+                service.Stop();
+                AndroidStandIn.Device.Rotate(SurfaceOrientation.Rotation180);
+                Phone.Pump();
+                Assert.Single(changes);
+                Assert.Equal(Orientation.UpsideDownPortrait, service.CurrentOrientation);
+            }
+            finally
+            {
+                service.OrientationChanged -= handler;
+                service.Stop();
+                AndroidStandIn.Device.Rotate(SurfaceOrientation.Rotation0);
+            }
+        }
+    }
+}
