@@ -14,12 +14,12 @@ namespace GarroVia.Tests
     /// </summary>
     internal static class Session
     {
-        /// <summary>Registers a new account on the server stand-in, gives it the credits
-        /// (JSON members of /test/credits, e.g. "securiser: 1"), and signs it in.</summary>
-        internal static async Task<User> SignIn(ServerFixture server, string credits = null)
+        /// <summary>Registers a new account on the server stand-in (or takes the given one), gives it
+        /// the credits (JSON members of /test/credits, e.g. "securiser: 1"), and signs it in.</summary>
+        internal static async Task<User> SignIn(ServerFixture server, string credits = null, string email = null)
         {
-            var email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
-            await RestService.Instance.Register(new User { Email = email, Password = "Secret1", Name = "Jean", LastName = "Dupont", PhoneNumber = "0600000000", Lang = "FR" });
+            if (email == null)
+                await RestService.Instance.Register(new User { Email = email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com", Password = "Secret1", Name = "Jean", LastName = "Dupont", PhoneNumber = "0600000000", Lang = "FR" });
             if (credits != null)
                 server.Post("/test/credits", "{\"email\": \"" + email + "\", " + credits + "}").EnsureSuccessStatusCode();
             var response = await RestService.Instance.Login(new LoginRequest { Email = email, Password = "Secret1" });
