@@ -52,6 +52,15 @@ namespace GarroVia.Tests
             return user;
         }
 
+        /// <summary>Taps, then lets the main thread run until the screen shows the text: the server's answer may take a while.</summary>
+        private static void TapAndSee(string target, string text)
+        {
+            var screen = Phone.Do("tap " + target);
+            for (int i = 0; i < 20 && !screen.Contains(text); i++)
+                screen = Phone.Do("wait 0.5");
+            Assert.Contains(text, screen);
+        }
+
         private static ApiException Fails(Func<Task> call)
         {
             return Assert.IsType<ApiException>(Assert.Throws<AggregateException>(() => Task.Run(call).Wait()).InnerException);
@@ -75,7 +84,7 @@ namespace GarroVia.Tests
             Assert.Contains("Vérifiez les champs", Phone.Do("tap Créer le compte"));
             Phone.Do("tap OK");
             Phone.Do("type emailLabel " + email);
-            Assert.Contains("Compte créé", Phone.Do("tap Créer le compte"));
+            TapAndSee("Créer le compte", "Compte créé");
             Assert.Contains("== LoginPage", Phone.Do("tap OK"));
 
             var response = Task.Run(() => RestService.Instance.Login(new LoginRequest { Email = email, Password = "Radium88" })).Result;
@@ -94,10 +103,10 @@ namespace GarroVia.Tests
             Phone.Do("tap OK");
             Phone.Do("wait 3");
             Phone.Do("type emailEntry nobody-" + email);
-            Assert.Contains("Une erreur est survenue", Phone.Do("tap Envoyer"));
+            TapAndSee("Envoyer", "Une erreur est survenue");
             Phone.Do("tap OK");
             Phone.Do("type emailEntry " + email);
-            Assert.Contains("Un nouveau mot de passe vous a été envoyé", Phone.Do("tap Envoyer"));
+            TapAndSee("Envoyer", "Un nouveau mot de passe vous a été envoyé");
             Assert.Contains("== LoginPage", Phone.Do("tap OK"));
         }
 
@@ -149,7 +158,7 @@ namespace GarroVia.Tests
             Phone.Do("type CityEntry Paris");
             Phone.Do("type CountryEntry France");
             Phone.Do("type PhoneEntry 0611223344");
-            Assert.Contains("Vos informations ont été mises à jour", Phone.Do("tap SaveCoordButton"));
+            TapAndSee("SaveCoordButton", "Vos informations ont été mises à jour");
             Phone.Do("tap OK");
 
             var stored = Task.Run(() => RestService.Instance.GetCredits()).Result;
@@ -173,7 +182,7 @@ namespace GarroVia.Tests
             Phone.Do("tap OK");
             Phone.Do("wait 3");
             Phone.Do("type confirmPasswordEntry Nouveau2");
-            Assert.Contains("Votre mot de passe a été modifié", Phone.Do("tap Enregistrer"));
+            TapAndSee("Enregistrer", "Votre mot de passe a été modifié");
             Assert.Contains("== LoginPage", Phone.Do("tap OK"));
 
             var old = Fails(() => RestService.Instance.Login(new LoginRequest { Email = user.Email, Password = "Secret1" }));
