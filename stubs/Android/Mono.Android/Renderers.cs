@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.OS;
@@ -228,6 +229,8 @@ namespace Xamarin.Forms.Platform.Android
     {
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly List<VisualElement> attached = new List<VisualElement>();
+        static readonly List<Page> appeared = new List<Page>();
+        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.NonPublic | BindingFlags.Instance);
 
         public static IVisualElementRenderer GetRenderer(VisualElement element)
         {
@@ -266,6 +269,23 @@ namespace Xamarin.Forms.Platform.Android
                 renderer.SetElement(element);
                 var size = Device.Info.PixelScreenSize;
                 renderer.View.Attach((int)size.Width, element is Page ? (int)size.Height : 400);
+                changed = true;
+            }
+            // As Android's page renderers: a page appears once it is shown and disappears once it is not.
+            var shown = visible.OfType<Page>().ToList();
+            foreach (var page in appeared.Except(shown).ToList())
+            {
+                appeared.Remove(page);
+                ((IPageController)page).SendDisappearing();
+                platformEnabled.SetValue(page, false);
+                changed = true;
+            }
+            foreach (var page in shown.Except(appeared).ToList())
+            {
+                appeared.Add(page);
+                // Shown on the platform: what the page held back for it (its alerts) now goes out.
+                platformEnabled.SetValue(page, true);
+                ((IPageController)page).SendAppearing();
                 changed = true;
             }
             return changed;
