@@ -47,8 +47,15 @@ namespace Xamarin.Forms
             Device.SetFlags(new List<string>());
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
+            // As the activity's popup manager: Page.DisplayAlert shows a dialog on the screen.
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName, async (page, alert) =>
+                alert.SetResult(await DeviceScreen.Prompts.Ask(alert.Accept == null ? "alert" : "confirm", alert.Title, alert.Message, null,
+                    alert.Accept == null ? new[] { alert.Cancel } : new[] { alert.Accept, alert.Cancel }) == alert.Accept));
             IsInitialized = true;
         }
+
+        static readonly object Alerts = new object();
 
         class ResourcesProvider : ISystemResourcesProvider
         {
