@@ -253,7 +253,7 @@ namespace GarroVia.Tests
             Assert.Equal(room.Id, ObjetSessionService.Instance.CurrentCategoryWanted);
             Do("back");
             AddPhotos(Shot(PositionStatus.NORTH, room.Id), Shot(PositionStatus.EAST, room.Id));
-            Assert.Contains("- Pièce 2 | " + string.Format(Loc.OLT_RoomIncomplete, 2), Phone.Screen());
+            Assert.Contains("- Pièce 2 | " + string.Format(Loc.OLT_RoomIncomplete, 2), Do(null));
         }
 
         [Fact]
@@ -298,7 +298,7 @@ namespace GarroVia.Tests
             Assert.Contains(notEnough, Do("tap Envoyer en expertise"));
             Do("tap OK");
             AddPhotos(Shot(PositionStatus.LEFT));
-            Assert.Contains("label \"" + Loc.View_Status_ExpertiseReady + "\"", Phone.Screen());
+            Assert.Contains("label \"" + Loc.View_Status_ExpertiseReady + "\"", Do(null));
 
             Assert.Contains("dialog confirm: \"" + Loc.View_ConfirmSendTitle + "\"", Do("tap Envoyer en expertise"));
             Assert.Contains("toast \"" + Loc.View_Toast_CanceledSend + "\"", Do("tap Non"));
