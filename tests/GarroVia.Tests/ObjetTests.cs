@@ -160,9 +160,9 @@ namespace GarroVia.Tests
             Start(null);
             foreach (var (tile, _, _, _, kind) in tiles)
             {
-                var screen = Do("tap " + tile);
+                var screen = Do("tap " + tile, "non effectué");
                 Assert.Contains("== BuyCreditsPage \"" + Loc.Buy_Title + "\"", screen);
-                Assert.Contains("web Browser: " + server.Url + "/purchase/" + kind + "?token=" + user.AuthToken.AuthToken + "&lang=fr", screen);
+                Assert.Contains("web Browser: " + server.Url + "/purchase/" + kind + "?token=" + user.AuthToken.AuthToken + "&lang=fr | Achat de crédits Paiement non effectué", screen);
                 Assert.DoesNotContain("CreateNewObjetPage", Do("back", "== MainMenuPage"));
             }
             var credits = Server(() => RestService.Instance.GetCredits());

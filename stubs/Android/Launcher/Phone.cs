@@ -351,7 +351,7 @@ namespace AndroidLauncher
                         PrintList(list, name);
                         return;
                     case WebView web:
-                        Add("  web " + (name ?? "?") + ": " + (web.Source as UrlWebViewSource)?.Url, name);
+                        Add("  web " + (name ?? "?") + ": " + (web.Source as UrlWebViewSource)?.Url + (Platform.GetRenderer(web) is WebViewRenderer browser && browser.PageText != null ? " | " + browser.PageText : ""), name);
                         return;
                     case ActivityIndicator busy:
                         if (busy.IsRunning)
