@@ -230,7 +230,7 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static readonly List<VisualElement> attached = new List<VisualElement>();
         static readonly List<Page> appeared = new List<Page>();
-        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
         public static IVisualElementRenderer GetRenderer(VisualElement element)
         {
