@@ -36,10 +36,7 @@ namespace Realms
     {
         public RealmConfiguration(string optionalPath = null)
         {
-            var folder = Environment.GetEnvironmentVariable("GARROVIA_DATA");
-            if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GarroVia");
-            DatabasePath = Path.Combine(folder, optionalPath ?? "default.realm");
+            DatabasePath = Path.Combine(Plugin.Settings.CrossSettings.DataFolder, optionalPath ?? "default.realm");
         }
 
         public string DatabasePath { get; }

@@ -122,17 +122,7 @@ namespace AndroidStandIn
     public static class Device
     {
         /// <summary>The app's data folder: GARROVIA_DATA, or a folder in the user's local application data.</summary>
-        public static string DataFolder
-        {
-            get
-            {
-                var folder = Environment.GetEnvironmentVariable("GARROVIA_DATA");
-                if (string.IsNullOrEmpty(folder))
-                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GarroVia");
-                Directory.CreateDirectory(folder);
-                return folder;
-            }
-        }
+        public static string DataFolder => Plugin.Settings.CrossSettings.DataFolder;
 
         public static string Folder(string name)
         {
