@@ -111,7 +111,7 @@ namespace Servers
             return new JsonObject
             {
                 ["topicIdx"] = TopicIdx, ["timestamp"] = Time, ["transactionId"] = TransactionId,
-                ["url"] = a ? u : null, ["downloadUrl"] = a ? u + "/file" : null, ["tsaUrl"] = u + "/tsa"
+                ["url"] = u, ["downloadUrl"] = a ? u + "/file" : null, ["tsaUrl"] = u + "/tsa"
             };
         }
     }

@@ -102,6 +102,10 @@ namespace GarroVia.Tests
             Assert.Contains("Vérifiez les champs", Phone.Do("tap Envoyer"));
             Phone.Do("tap OK");
             Phone.Do("wait 3");
+            Phone.Do("type phoneEntry 0600000000");
+            Assert.Contains("Vérifiez les champs", Phone.Do("tap Envoyer"));
+            Phone.Do("tap OK");
+            Phone.Do("wait 3");
             Phone.Do("type emailEntry nobody-" + email);
             TapAndSee("Envoyer", "Une erreur est survenue");
             Phone.Do("tap OK");

@@ -97,6 +97,8 @@ namespace GarroVia.Tests
             // Bitcoin address of a version-0 hash160 with its checksum, as Base58Check gives it.
             var bigEndian = Convert.FromHexString("00010966776006953D5567439E5E39F86A0D273BEED61967F6");
             Assert.Equal("16UwLL9Risc3QfPqBUvKofHmBQ7wMtjvM", Base58Encoding.address(bigEndian.Reverse().ToArray()));
+            var number = Encoding.ASCII.GetBytes("1234567890");
+            Assert.Equal(number, Base58Encoding.decode(Base58Encoding.encode(number)));
             Assert.Equal("xesef-disof-gytuf-katof-movif-baxux", BabbleBubble.Convert(Encoding.ASCII.GetBytes("1234567890")));
             Assert.Equal("xexax", BabbleBubble.Convert(new byte[0]));
         }

@@ -50,7 +50,9 @@ namespace GarroVia.Tests
                 var location = new KXLocation { Status = KXLocation.StatusCode.OK, Latitude = 48.85 + i, Longitude = 2.35, Altitude = 35, Accuracy = 4 };
                 var file = new ProcessingFile(Path.Combine(folder, "photo" + i + ".jpg"), location) { Category = "CAR" };
                 var meta = new Metadata(file, user, new BitcoinSignature(Passphrase).address, false);
-                File.WriteAllBytes(file.FilePath, Encoding.Latin1.GetBytes("\u00ff\u00d8JFIF photo " + i + "\n" + meta.KXMeta + "\n\u00ff\u00d9"));
+                // The first photo's marker lines start just before the 16 KB read boundary.
+                var head = ("\u00ff\u00d8JFIF photo " + i + "\n").PadRight(i == 0 ? 16321 : 0);
+                File.WriteAllBytes(file.FilePath, Encoding.Latin1.GetBytes(head + meta.KXMeta + "\n\u00ff\u00d9"));
             }
             return folder;
         }
@@ -65,10 +67,12 @@ namespace GarroVia.Tests
             return credentials;
         }
 
-        private static async Task<T> Raised<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Func<Task> action)
+        /// <summary>The event args of the times-th event raised once action runs.</summary>
+        private static async Task<T> Raised<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Func<Task> action, int times = 1)
         {
             var raised = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            EventHandler<T> handler = (s, e) => raised.TrySetResult(e);
+            int count = 0;
+            EventHandler<T> handler = (s, e) => { if (++count == times) raised.TrySetResult(e); };
             add(handler);
             try
             {
@@ -81,9 +85,9 @@ namespace GarroVia.Tests
             }
         }
 
-        private static Task<RefreshedEventArgs> Refreshed(RefreshInformationService service)
+        private static Task<RefreshedEventArgs> Refreshed(RefreshInformationService service, int times = 1)
         {
-            return Raised<RefreshedEventArgs>(h => service.Refreshed += h, h => service.Refreshed -= h, service.Refresh);
+            return Raised<RefreshedEventArgs>(h => service.Refreshed += h, h => service.Refreshed -= h, service.Refresh, times);
         }
 
         [Fact]
@@ -159,7 +163,8 @@ namespace GarroVia.Tests
             var service = RefreshInformationService.Instance;
             service.LoggedUser = new LoggedUser { Type = LoggedUser.UserType.Orange, Email = email, OrangeToken = token };
 
-            var refreshed = await Refreshed(service);
+            // The Orange branch reports, then the finally block: the last one is what a listener keeps.
+            var refreshed = await Refreshed(service, 2);
             long free = (long)(await orange.GetCloudSpace()).freespace;
             Assert.Equal(free, refreshed.orangeCloudSpaceLeft);
             Assert.Equal(free, service.OrangeCloudSpaceLeft);

@@ -233,6 +233,9 @@ namespace GarroVia.Tests
         {
             Start("\"valoriser\": 1, \"ajouterPiece\": 1");
             var maison = Create("Valoriser un lieu", "Maison");
+            Assert.Contains(Loc.Help_Valoriser_Text, Do("tap Aide", "== ValoriserSpecificHelpPage"));
+            Assert.Contains("== ViewObjetPage", Do("tap OK", "== ViewObjetPage"));
+            Do("wait 1");
             Do("tap Prendre des photos");
             Do("tap Ne plus afficher");
             var screen = Do("tap OK");

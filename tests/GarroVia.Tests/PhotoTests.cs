@@ -147,6 +147,9 @@ namespace GarroVia.Tests
             Assert.Equal("43.2965", verified.metadata.GetPhotoProofLocationLatitude());
             var bytes = File.ReadAllBytes(file.FilePath);
             Assert.True(bytes[0] == 0xFF && bytes[1] == 0xD8 && bytes[20] == 0xFF && bytes[21] == 0xE1, "metadata in the JPEG's Exif segment");
+            // GPSAltitudeRef (tag 5, one byte): 0 is above sea level, as the 12 m of GARROVIA_GPS.
+            int altitudeRef = bytes.AsSpan().IndexOf(new byte[] { 0, 5, 0, 1, 0, 0, 0, 1 });
+            Assert.Equal(0, bytes[altitudeRef + 8]);
             using (var client = new HttpClient())
                 Assert.Contains("\"topicIdx\":\"" + file.Idx + "\"", await client.GetStringAsync(server.Url + "/proofs/" + file.Idx));
             Assert.Equal(file.Idx, file.Timestamp.topicIdx);
@@ -234,8 +237,13 @@ namespace GarroVia.Tests
             CreateAndOpen("Expertiser un objet");
             Shoot();
             var photos = ObjetSessionService.Instance.CurrentObjet.PhotosList;
-            server.Post("/test/anchor", "{}").EnsureSuccessStatusCode();
             Phone.Do("back");
+            Phone.Do("tap " + photos[0].FilePath);
+            Until(() => Phone.Screen().Contains("timestamp_green.png"));
+            // The proof's page exists as soon as the TSA has sealed it, before anchoring.
+            Assert.Contains("act=android.intent.action.VIEW dat=" + server.Url + "/proofs/" + photos[0].Idx + " }", Phone.Do("tap Voir l'horodatage"));
+            Phone.Do("back");
+            server.Post("/test/anchor", "{}").EnsureSuccessStatusCode();
 
             Phone.Do("tap " + photos[0].FilePath);
             Until(() => Phone.Screen().Contains("timestamp_green.png"));

@@ -181,11 +181,11 @@ namespace PhotoProofLibrary.Service
                 }
                 finally
                 {
-                    // Runs whether or not the fetch threw, so listeners get Refreshed with a space
-                    // of 0, or GotError when no credits were ever fetched.
+                    // Runs whether or not the fetch threw, so listeners get Refreshed with the
+                    // space fetched, or GotError when no credits were ever fetched.
                     if (credits != null)
                     {
-                        OnRefreshed(credits, 0);
+                        OnRefreshed(credits, _SpaceLeft);
                     }
                     else
                     {

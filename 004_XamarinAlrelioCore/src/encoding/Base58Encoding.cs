@@ -69,7 +69,14 @@ namespace XamarinAlrelioCore.encoding
 
         public static byte[] decode(string input)
         {
-            return null;
+            BigInteger value = 0;
+
+            foreach (char c in input)
+            {
+                value = value * 58 + Array.IndexOf(ALPHABET, c);
+            }
+
+            return value.ToByteArray();
         }
 
         public static string test(byte[] data)

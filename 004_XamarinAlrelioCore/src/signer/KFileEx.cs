@@ -338,6 +338,7 @@ namespace XamarinAlrelioCore.signer
 
             if (length > BUFF_SIZE)
             {
+                start = FULL_BUFF_SIZE - BUFF_SIZE;
                 dest = 0;
                 length = BUFF_SIZE;
             }

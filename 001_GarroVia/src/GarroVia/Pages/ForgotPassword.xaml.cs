@@ -30,7 +30,7 @@ namespace GarroVia.Pages
             {
                 Regex emailRegex = new Regex(Consts.EMAIL_REGEX);
 
-                if ((string.IsNullOrEmpty(emailEntry.Text) && string.IsNullOrEmpty(phoneEntry.Text)) || !emailRegex.IsMatch(emailEntry.Text))
+                if ((string.IsNullOrEmpty(emailEntry.Text) && string.IsNullOrEmpty(phoneEntry.Text)) || !emailRegex.IsMatch(emailEntry.Text ?? ""))
                 {
                     await UserDialogs.Instance.AlertAsync(
                         Loc.ForgotPassword_Error_Message,

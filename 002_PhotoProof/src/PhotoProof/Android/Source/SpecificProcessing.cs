@@ -76,7 +76,7 @@ namespace PhotoProof.Android.Source
                     exif.SetAttribute(ExifInterface.TagGpsLongitude, GPS.convert(processingFile.Location.Longitude));
                     exif.SetAttribute(ExifInterface.TagGpsLongitudeRef, GPS.longitudeRef(processingFile.Location.Longitude));
                     exif.SetAttribute(ExifInterface.TagGpsAltitude, ((int)processingFile.Location.Altitude) + "");
-                    exif.SetAttribute(ExifInterface.TagGpsAltitudeRef, processingFile.Location.Altitude < 0 ? "0" : "1");
+                    exif.SetAttribute(ExifInterface.TagGpsAltitudeRef, processingFile.Location.Altitude < 0 ? "1" : "0");
                     // Only hour, minute and second of the fix time are stored, each as a rational
                     // over 1.
                     exif.SetAttribute("GPSTimeStamp", processingFile.Location.Timestamp.Hour + "/1," + processingFile.Location.Timestamp.Minute + "/1," + processingFile.Location.Timestamp.Second + "/1");
