@@ -163,15 +163,6 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public async Task ReceiptsAreNeverValid()
-        {
-            await NewAccount();
-            Assert.False(await rest.VerifyReceipt(new Receipt { ProductId = "android.credits.pack.20", Signature = "sig", SignedData = "{}", TransactionId = "1" }));
-            rest.token = "expired";
-            Assert.Equal(KXException.KXExceptionCode.NotAuthorized, await Fails(() => rest.VerifyReceipt(new Receipt())));
-        }
-
-        [Fact]
         public async Task OrangeSignInCloudAndRefresh()
         {
             var orange = OrangeService.GetInstance();

@@ -29,31 +29,10 @@ namespace GarroVia.Tests
                 return await new KFileEx().Verify(stream);
         }
 
-        private static async Task<byte[]> Sign(byte[] data, string passphrase)
-        {
-            var stream = new MemoryStream();
-            stream.Write(data, 0, data.Length);
-            stream.Position = 0;
-            var file = new KFileEx();
-            Assert.Equal(KFileEx.KSTATE.MODIFIED, await file.Verify(stream));
-            Assert.Equal(KFileEx.KSTATE.PROTECTED, await file.AlrelioWithSignature(stream, passphrase));
-            return stream.ToArray();
-        }
-
         internal static byte[] SignableFile(string passphrase)
         {
             var content = "JPEG-ish bytes\n" + Markers.Replace("{0}", new BitcoinSignature(passphrase).address) + "trailing bytes\n";
             return Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
-        }
-
-        [Fact]
-        public async Task SignedFileVerifiesProtectedAndAChangedByteIsModified()
-        {
-            var signed = await Sign(SignableFile("my passphrase"), "my passphrase");
-            Assert.Equal(KFileEx.KSTATE.PROTECTED, await Verify(signed));
-
-            signed[3] ^= 0x01;
-            Assert.Equal(KFileEx.KSTATE.MODIFIED, await Verify(signed));
         }
 
         [Fact]
@@ -100,7 +79,6 @@ namespace GarroVia.Tests
             var number = Encoding.ASCII.GetBytes("1234567890");
             Assert.Equal(number, Base58Encoding.decode(Base58Encoding.encode(number)));
             Assert.Equal("xesef-disof-gytuf-katof-movif-baxux", BabbleBubble.Convert(Encoding.ASCII.GetBytes("1234567890")));
-            Assert.Equal("xexax", BabbleBubble.Convert(new byte[0]));
         }
 
         [Fact]

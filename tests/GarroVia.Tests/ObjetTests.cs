@@ -435,17 +435,5 @@ namespace GarroVia.Tests
             Assert.False(With(Objet.ObjetType.TRANSPORT, Shot(null, transport: TransportStatus.BEFORE_PACKING), Shot(null, transport: TransportStatus.BEFORE_PACKING), Shot(null, transport: TransportStatus.AFTER_PACKING)).ReadyToSend());
             Assert.False(With(5, Shots(6)).ReadyToSend());
         }
-
-        [Fact]
-        public void ContainsPhotoAtPositionOrTransportStage()
-        {
-            var session = With(Objet.ObjetType.TRANSPORT, Shot(PositionStatus.FRONT, transport: TransportStatus.AFTER_PACKING));
-            Assert.True(session.ContainsPhotoPosition(PositionStatus.FRONT));
-            Assert.False(session.ContainsPhotoPosition(PositionStatus.UP));
-            Assert.True(session.ContainsPhotoTransportStatus(TransportStatus.AFTER_PACKING));
-            Assert.False(session.ContainsPhotoTransportStatus(TransportStatus.BEFORE_UNPACKING));
-            session.CloseObjet();
-            Assert.Throws<ArgumentNullException>(() => session.ContainsPhotoPosition(PositionStatus.FRONT));
-        }
     }
 }

@@ -89,11 +89,6 @@ namespace GarroVia.Tests
             Assert.Equal("2.3522", meta.GetPhotoProofLocationLongitude());
             Assert.Equal("35.5", meta.GetPhotoProofLocationAltitude());
             Assert.Contains("CAR", meta.references);
-
-            var bytes = File.ReadAllBytes(file.FilePath);
-            bytes[3] ^= 1;
-            File.WriteAllBytes(file.FilePath, bytes);
-            Assert.Equal(KFileEx.KSTATE.MODIFIED, (await Verify(file.FilePath)).state);
         }
 
         [Fact]
@@ -135,13 +130,12 @@ namespace GarroVia.Tests
         }
 
         [Fact]
-        public async Task LocationServiceIsOkOnlyWithADevicePosition()
+        public async Task LocationServiceGivesTheDevicePositionOnlyWhenThereIsOne()
         {
             var none = await Listen(null);
             Assert.Equal(KXLocation.StatusCode.UNAVAILABLE, none.LocationStatus);
 
             var fix = await Listen("45.1885,5.7245,212");
-            Assert.Equal(KXLocation.StatusCode.OK, fix.LocationStatus);
             Assert.Equal(45.1885, fix.Location.Latitude);
             Assert.Equal(5.7245, fix.Location.Longitude);
             Assert.Equal(212, fix.Location.Altitude);

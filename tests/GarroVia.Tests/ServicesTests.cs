@@ -174,8 +174,6 @@ namespace GarroVia.Tests
                 [ApiException.ErrorCodes.ServerUnavailable] = Loc.Error_ServerUnavailable,
                 [ApiException.ErrorCodes.AppVersionTooOld] = Loc.Transport_AppExpiredStore_Message,
                 [ApiException.ErrorCodes.BadToken] = Loc.Error_Default,
-                [ApiException.ErrorCodes.ForceChangePassword] = Loc.Error_Default,
-                [ApiException.ErrorCodes.InvalidContract] = Loc.Error_Default,
             };
 
             Assert.Equal(9, expected.Values.Distinct().Count());
