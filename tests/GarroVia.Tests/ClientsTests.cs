@@ -126,7 +126,7 @@ namespace GarroVia.Tests
 
             var stamp = await rest.Timestamp(new TimestampRequest(idx, null));
             Assert.Equal(idx, stamp.topicIdx);
-            Assert.Null(stamp.url);
+            Assert.Null(stamp.transactionId);
             Assert.Equal("0", (await rest.RemainingCredits()).timestamp);
             Assert.True(await rest.CancelTimestamp(new CancelTimestamp { topicIdx = idx }));
             Assert.Equal("1", (await rest.RemainingCredits()).timestamp);
@@ -135,7 +135,7 @@ namespace GarroVia.Tests
             await rest.Timestamp(new TimestampRequest(idx, null));
             server.Post("/test/anchor", "{}");
             var info = await rest.TimestampInfo(idx);
-            Assert.NotNull(info.url);
+            Assert.NotNull(info.downloadUrl);
             Assert.NotNull(info.transactionId);
             Assert.False(await rest.CancelTimestamp(new CancelTimestamp { topicIdx = idx }));
         }

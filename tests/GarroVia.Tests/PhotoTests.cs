@@ -279,7 +279,7 @@ namespace GarroVia.Tests
             Assert.Equal(ProcessingFile.StatusCode.KEEEXED, intact.verified);
             Assert.Equal(KXLocation.StatusCode.OK, intact.location.Status);
             Assert.Equal(5.3698, intact.location.Longitude);
-            Assert.Equal(ProcessingFile.StatusCode.TIMESTAMPINPROGRESS, intact.timestamp.Status);
+            Assert.Equal(ProcessingFile.StatusCode.TIMESTAMPED, intact.timestamp.Status);
             Assert.Equal(intact.timestamp.Idx, intact.timestamp.Timestamp.topicIdx);
 
             var modified = await Run(changed);
