@@ -13,26 +13,10 @@ namespace GarroVia.Tests
 {
     public class CoreTests
     {
-        // Marker lines in the form 003's Metadata.KXMeta writes them.
-        internal const string Markers =
-            "alrelio self xebab-bybab-bebub-bybib-bebib-bybub-bebab-bybab-bebub-bybib-bebib-bybub-bebab-bybab-bebub-bybib-bexix , {main} xeeek\n" +
-            "alrelio self 123456789012345678901234567890123456789 , {alg:sha224,enc:b58,recursive:1} xeeek\n" +
-            "alrelio name \"photo.jpg\" , {main} xeeek\n" +
-            "alrelio prop \"kx.author\", \"someone\" xeeek\n" +
-            "alrelio prop \"kx.publickey\", \"{0}\", {bitcoin} xeeek\n" +
-            "alrelio protected \"HGkxmOF0nbwwsFnOhTq4d1ZpKkqgHVlXXzJk0xaLLT3kvRAQfNRloFDmTEG8sl8mRGPoF6L8IF8fHup4fE8okHA=\", {bitcoin} xeeek\n" +
-            "alrelio signer MfXsKoL4n8j1McFDgqfq4D8fBCTsJkgkcL xeeek\n";
-
         private static async Task<KFileEx.KSTATE> Verify(byte[] data)
         {
             using (var stream = new MemoryStream(data))
                 return await new KFileEx().Verify(stream);
-        }
-
-        internal static byte[] SignableFile(string passphrase)
-        {
-            var content = "JPEG-ish bytes\n" + Markers.Replace("{0}", new BitcoinSignature(passphrase).address) + "trailing bytes\n";
-            return Encoding.GetEncoding("ISO-8859-1").GetBytes(content);
         }
 
         [Fact]
