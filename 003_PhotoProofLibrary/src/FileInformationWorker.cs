@@ -36,10 +36,10 @@ namespace PhotoProofLibrary
         }
 
         /// <summary>
-        /// async void so Run can fire it and forget; callers learn the outcome only through the
-        /// three events.
+        /// Run fires it and forgets the task, so an exception (from a listener) stays in that task;
+        /// callers learn the outcome only through the three events.
         /// </summary>
-        private async void MainProcess()
+        private async Task MainProcess()
         {
             ProcessingFile processingFile = new ProcessingFile(FilePath);
 

@@ -121,8 +121,12 @@ namespace PhotoProofLibrary {
                 // so CountProcessingFiles still counts it and listeners see the count drop only
                 // once it is done.
                 ProcessingFile handlingFile = queue.Peek();
-                //firing event "FileProcessed"
-                this.OnFileProcessed(await HandleFile(handlingFile));
+                try {
+                    //firing event "FileProcessed"
+                    this.OnFileProcessed(await HandleFile(handlingFile));
+                } catch (Exception) {
+                    // A failure in the filing, sending or a listener still lets the queue go on.
+                }
 
                 //dequeuing
                 queue.Dequeue();
@@ -209,7 +213,7 @@ namespace PhotoProofLibrary {
                         // _NOCLOUD.
                         OnUploadFailed();
                     }
-                }catch (WebException){
+                }catch (Exception){
                     OnUploadFailed();
                 }finally{
                     //refresh library
@@ -226,9 +230,13 @@ namespace PhotoProofLibrary {
         private async Task<XamarinAlrelioCore.representations.OrangeUploadedFileObject> HandleUploadFile(UploadingFile file) {
 
             // The stream is disposed here, so an UploadingFile can be sent only once.
-            var obj = await OrangeService.GetInstance().UploadPhoto(file.FileName, file.FileStream);
-            //Disposing stream (can't use using so we dispose manually)
-            file.FileStream.Dispose();
+            XamarinAlrelioCore.representations.OrangeUploadedFileObject obj;
+            try {
+                obj = await OrangeService.GetInstance().UploadPhoto(file.FileName, file.FileStream);
+            } finally {
+                //Disposing stream, also when the upload throws
+                file.FileStream.Dispose();
+            }
 
             //Something failed -> prevent loss of data
             if (obj == null){

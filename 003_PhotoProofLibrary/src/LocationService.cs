@@ -80,9 +80,8 @@ namespace PhotoProofLibrary
 				{
 					return KXLocation.StatusCode.DISABLED;
 				}
-				// Location never returns null, so the IsListening and SEARCHING checks below are
-				// never reached.
-				if (Location != null)
+				// Without a position yet, the listening state tells NOTLISTENING from SEARCHING.
+				if (CurrentLocation != null)
 				{
 					return Location.Status;
 				}
@@ -189,7 +188,7 @@ namespace PhotoProofLibrary
 		public void DeleteLocation()
 		{
 			CurrentLocation = null;
-			RaiseLocationChanged(Location);
+			if (Locator != null) RaiseLocationChanged(Location);
 		}
 	}
 }

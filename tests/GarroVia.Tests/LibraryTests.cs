@@ -142,6 +142,11 @@ namespace GarroVia.Tests
             Assert.Same(service.LoggedUser, refreshed.loggeduser);
             Assert.Equal("4", refreshed.remainingCredits.timestamp);
             Assert.Equal(4, service.TimestampLeft);
+
+            // A refresh that fails reports an error, not the credits of the last one.
+            rest.token = "expired";
+            await Raised<GotErrorEventArgs>(h => service.GotError += h, h => service.GotError -= h, service.Refresh);
+            Assert.Equal(-2, service.TimestampLeft);
         }
 
         [Fact]
@@ -182,6 +187,31 @@ namespace GarroVia.Tests
             var error = await Raised<GotErrorEventArgs>(h => service.GotError += h, h => service.GotError -= h, service.Refresh);
             Assert.IsType<KXException>(error.exception);
             Assert.Equal(-2, service.TimestampLeft);
+        }
+
+        [Fact]
+        public async Task UploadQueueGoesOnAfterAnUploadThatThrows()
+        {
+            AndroidTests.StartApp(false);
+            var ann = await NewAccount("");
+            OrangeService.GetInstance().SetToken(new OrangeAccessToken { access_token = "refused", alrelio_token = ann.token });
+            var service = FileProcessingService.Instance;
+            int failed = 0;
+            EventHandler<EventArgs> counter = (s, e) => failed++;
+            service.UploadFailed += counter;
+            try
+            {
+                // Photos deleted once queued: the refused upload throws as it renames them _NOCLOUD.
+                for (int i = 0; i < 2; i++)
+                    service.AddFileToUpload(new UploadingFile { FileName = "gone.jpg", FilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg"), FileStream = new MemoryStream(new byte[10]) });
+                for (int i = 0; i < 100 && failed < 2; i++)
+                    await Task.Delay(100);
+                Assert.Equal(2, failed);
+            }
+            finally
+            {
+                service.UploadFailed -= counter;
+            }
         }
 
         [Fact]

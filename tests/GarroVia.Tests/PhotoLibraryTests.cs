@@ -132,6 +132,15 @@ namespace GarroVia.Tests
         [Fact]
         public async Task LocationServiceGivesTheDevicePositionOnlyWhenThereIsOne()
         {
+            typeof(LocationService).GetField("locationService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var service = LocationService.Instance;
+            service.DeleteLocation();
+            Environment.SetEnvironmentVariable("GARROVIA_GPS", null);
+            await service.StartListening();
+            Assert.Equal(KXLocation.StatusCode.SEARCHING, service.Status);
+            await service.StopListening();
+            Assert.Equal(KXLocation.StatusCode.NOTLISTENING, service.Status);
+
             var none = await Listen(null);
             Assert.Equal(KXLocation.StatusCode.UNAVAILABLE, none.LocationStatus);
 

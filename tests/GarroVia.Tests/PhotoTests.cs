@@ -204,6 +204,9 @@ namespace GarroVia.Tests
             Assert.Contains("== ViewObjetPage", screen);
             Assert.Contains("Documents (1/3)", screen);
             Assert.Equal("DOC", Assert.Single(ObjetSessionService.Instance.CurrentObjet.PhotosList).Position);
+            // The page released the camera as it went: the next one opens it again.
+            Phone.Do("tap Ajouter un document");
+            Assert.Contains("Documents (2/3)", ShootUntilPopped("TakeDocumentPage"));
         }
 
         [Fact]
@@ -257,7 +260,7 @@ namespace GarroVia.Tests
 
             Phone.Do("tap CloseImage");
             screen = Phone.Do("tap Partager");
-            Assert.Contains("intent Intent { act=android.intent.action.SEND typ=image/jpg", screen);
+            Assert.Contains("intent Intent { act=android.intent.action.SEND typ=image/jpeg", screen);
             Assert.Contains("STREAM=content://fr.ralrimex.patrimonia.provider/files/", screen);
             Assert.Contains("dialog alert: \"Partage\"", screen);
         }
@@ -313,8 +316,15 @@ namespace GarroVia.Tests
             int failed = 0;
             EventHandler<EventArgs> counter = (s, e) => failed++;
             FileProcessingService.Instance.TimestampFailed += counter;
+            // The first file's FileProcessed listener throws: the queue still goes on to the next.
+            EventHandler<PhotoProofLibrary.Args.ProcessedFileEventArgs> throwing = null;
+            throwing = (s, e) => { FileProcessingService.Instance.FileProcessed -= throwing; throw new InvalidOperationException(); };
+            FileProcessingService.Instance.FileProcessed += throwing;
             try
             {
+                var first = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+                File.WriteAllBytes(first, Camera());
+                FileProcessingService.Instance.AddFileToProcess(new ProcessingFile(first, LocationService.Instance.Location));
                 var file = await Process(Camera());
 
                 Assert.Equal(ProcessingFile.StatusCode.NONLOGINUSER, file.Status);

@@ -151,8 +151,8 @@ namespace PhotoProofLibrary.Service
             Task.Run(async () => {
                 try
                 {
-                    // If this call throws, credits keeps the value from the previous run. The
-                    // finally block then reports that older value.
+                    // If this call throws, the catch block forgets the credits, so the finally block
+                    // reports an error rather than an older value.
                     credits = await restApi.RemainingCredits();
 
                     if (_User != null)
@@ -178,11 +178,12 @@ namespace PhotoProofLibrary.Service
                 }
                 catch (Exception)
                 {
+                    credits = null;
                 }
                 finally
                 {
                     // Runs whether or not the fetch threw, so listeners get Refreshed with the
-                    // space fetched, or GotError when no credits were ever fetched.
+                    // space fetched, or GotError when the fetch failed.
                     if (credits != null)
                     {
                         OnRefreshed(credits, _SpaceLeft);

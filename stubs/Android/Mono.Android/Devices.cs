@@ -17,6 +17,7 @@ namespace Android.Hardware
         bool released;
         bool previewing;
         Android.Views.ISurfaceHolder display;
+        static readonly HashSet<int> opened = new HashSet<int>();
 
         Camera(int cameraId)
         {
@@ -32,9 +33,10 @@ namespace Android.Hardware
             };
         }
 
+        /// <summary>As on Android, a camera opened and not yet released can't be opened again.</summary>
         public static Camera Open(int cameraId)
         {
-            if (cameraId < 0 || cameraId > 1)
+            if (cameraId < 0 || cameraId > 1 || !opened.Add(cameraId))
                 throw new Exception("Fail to connect to camera service");
             return new Camera(cameraId);
         }
@@ -82,6 +84,8 @@ namespace Android.Hardware
 
         public void Release()
         {
+            if (!released)
+                opened.Remove(cameraId);
             released = true;
             previewing = false;
         }

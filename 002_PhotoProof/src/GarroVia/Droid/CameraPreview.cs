@@ -25,8 +25,8 @@ namespace GarroVia.Droid
     /// <summary>
     /// Hosts a SurfaceView for the camera preview, takes pictures when one of the four capture
     /// pages sends "TakePicture", and queues each JPEG for processing. It owns the opened camera:
-    /// the camera is opened when the surface is created or the app resumes, and released only on
-    /// sleep.
+    /// the camera is opened when the surface is created or the app resumes, and released when the
+    /// surface is destroyed or the app sleeps.
     /// </summary>
     public sealed class CameraPreview : ViewGroup, ISurfaceHolderCallback, Camera.IPictureCallback
     {
@@ -278,7 +278,7 @@ namespace GarroVia.Droid
         }
 
         /// <summary>
-        /// Stops the preview but keeps the camera open; only sleep releases it.
+        /// Stops the preview and releases the camera; the next surface creation opens it again.
         /// </summary>
         public void SurfaceDestroyed(ISurfaceHolder holder)
         {
@@ -292,6 +292,8 @@ namespace GarroVia.Droid
             {
                 this.mIsPreviewing = false;
                 this.Preview.StopPreview();
+                this.Preview.Release();
+                this.Preview = null;
             }
         }
 
@@ -302,6 +304,12 @@ namespace GarroVia.Droid
             // Make sure to stop the preview before resizing or reformatting it.
 
             // Configure Preview
+
+            // No camera when opening it failed at surface creation.
+            if (this.Preview == null)
+            {
+                return;
+            }
 
             try
             {
@@ -315,7 +323,12 @@ namespace GarroVia.Droid
 
             Camera.Parameters parameters = this.Preview.GetParameters();
 
-            // previewSize comes from the last OnMeasure.
+            // previewSize comes from the last OnMeasure, or from the surface's size when the camera
+            // was assigned after it.
+            if (this.previewSize == null)
+            {
+                this.previewSize = this.GetOptimalPreviewSize(this.supportedPreviewSizes, width, height);
+            }
             parameters.SetPreviewSize(this.previewSize.Width, this.previewSize.Height);
 
             this.RequestLayout();
@@ -413,19 +426,21 @@ namespace GarroVia.Droid
             // We save the byte[] to the disk
             var filepath = GetTmpFilePath(".jpg");
 
-            var fileStream = new FileStream(filepath, System.IO.FileMode.Create, FileAccess.Write);
-            await fileStream.WriteAsync(data, 0, data.Length);
-            fileStream.Close();
+            using (var fileStream = new FileStream(filepath, System.IO.FileMode.Create, FileAccess.Write))
+            {
+                await fileStream.WriteAsync(data, 0, data.Length);
+                fileStream.Close();
+            }
             data = null;
 
             // We add the file to the processing queue
             var location = PhotoProofLibrary.LocationService.Instance.Location;
             ProcessingService.AddFileToProcess(new PhotoProofLibrary.ProcessingFile(filepath, location));
 
-            // We restart the preview
+            // We restart the preview, unless the surface was destroyed and the camera released
             Device.BeginInvokeOnMainThread(() =>
             {
-                camera.StartPreview();
+                this.Preview?.StartPreview();
                 this.SafeToTakePicture = true;
             });
         }

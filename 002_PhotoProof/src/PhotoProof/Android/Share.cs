@@ -44,7 +44,7 @@ namespace PhotoProof.Android
             intent.SetAction(Intent.ActionSend);
             // The MIME type is fixed, so the receiving app treats every shared file as a JPEG
             // image.
-            intent.SetType("image/jpg");
+            intent.SetType("image/jpeg");
             intent.PutExtra(Intent.ExtraStream, photoURI);
 
             // Only the file name, not the full path, goes into the message text.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.Util;
 using Android.Locations;
 
@@ -22,7 +23,8 @@ namespace PhotoProof.Android.Source
                 return "0/1,0/1,0/1000";
             }
 
-            var splits = Location.Convert(coordinate, Format.Seconds).Split(':');
+            var splits = Location.Convert(Math.Abs(coordinate), Format.Seconds).Split(':');
+            splits[2] = ((int)(double.Parse(splits[2].Replace(',', '.'), CultureInfo.InvariantCulture) * 1000)).ToString();
 
             return String.Format(pattern, splits);
         }

@@ -62,7 +62,7 @@ namespace PhotoProof.Android.Source
 
                 exif.SetAttribute(ExifInterface.TagCopyright, meta.KXMeta);
 
-                System.Console.WriteLine("Location: " + processingFile.Location.Status);
+                System.Console.WriteLine("Location: " + processingFile.Location?.Status);
 
                 // A zero latitude or longitude counts as no fix, so GPS tags are skipped for
                 // points on the equator or prime meridian.
