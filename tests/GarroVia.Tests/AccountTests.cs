@@ -101,11 +101,9 @@ namespace GarroVia.Tests
             Phone.Do("tap Mot de passe oublié");
             Assert.Contains("Vérifiez les champs", Phone.Do("tap Envoyer"));
             Phone.Do("tap OK");
-            Phone.Do("wait 3");
             Phone.Do("type phoneEntry 0600000000");
             Assert.Contains("Vérifiez les champs", Phone.Do("tap Envoyer"));
             Phone.Do("tap OK");
-            Phone.Do("wait 3");
             Phone.Do("type emailEntry nobody-" + email);
             TapAndSee("Envoyer", "Une erreur est survenue");
             Phone.Do("tap OK");
@@ -184,7 +182,6 @@ namespace GarroVia.Tests
             Phone.Do("type confirmPasswordEntry Nouveau3");
             Assert.Contains("Le mot de passe est vide ou les deux saisies diffèrent", Phone.Do("tap Enregistrer"));
             Phone.Do("tap OK");
-            Phone.Do("wait 3");
             Phone.Do("type confirmPasswordEntry Nouveau2");
             TapAndSee("Enregistrer", "Votre mot de passe a été modifié");
             Assert.Contains("== LoginPage", Phone.Do("tap OK"));

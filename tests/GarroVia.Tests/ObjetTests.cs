@@ -165,6 +165,11 @@ namespace GarroVia.Tests
                 Assert.Contains("web Browser: " + server.Url + "/purchase/" + kind + "?token=" + user.AuthToken.AuthToken + "&lang=fr | Achat de crédits Paiement non effectué", screen);
                 Assert.DoesNotContain("CreateNewObjetPage", Do("back", "== MainMenuPage"));
             }
+            // Once paid, the buy page gives way to the creation page of the goal and type bought.
+            Do("tap Expertiser un objet", "non effectué");
+            OnMain(() => PageNavigationService.Instance.Push(PageNavigationService.NavigablePage.CreateObjetAfterPayment, 3, 0));
+            Assert.Contains("== CreateNewObjetPage \"" + Loc.CNO_TitleExpertiser + "\"", Do(null));
+            Assert.Contains("== MainMenuPage", Do("back"));
             var credits = Server(() => RestService.Instance.GetCredits());
             Assert.Equal(new int?[] { 0, 0, 0, 0 }, new[] { credits.RemainingSecuriserTransport, credits.RemainingExpertiserTransport, credits.RemainingExpertiser, credits.RemainingValoriser });
         }
@@ -176,7 +181,6 @@ namespace GarroVia.Tests
             Do("tap Expertiser un objet");
             Assert.Contains("dialog alert: \"" + Loc.Common_Error + "\" \"" + Loc.CNO_ObjetErrorNoName + "\"", Do("tap Valider"));
             Do("tap OK");
-            Do("wait 3");
             Do("type NameEntry Vase Ming");
             Do("type DescriptionEditor Porcelaine bleue");
             var screen = Do("tap Valider", "== ViewObjetPage");
@@ -211,6 +215,10 @@ namespace GarroVia.Tests
             Do("back");
             Create("Sécuriser un transport", "Colis");
             AddPhotos(Shot(null, transport: TransportStatus.BEFORE_PACKING));
+            Do("back");
+            // Opened with no status, the list shows every objet.
+            OnMain(() => ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.PushAsync(new ObjetList()));
+            Assert.Contains("list listView: 2 items", Do(null));
             Do("back");
 
             var screen = Do("tap Mes objets");

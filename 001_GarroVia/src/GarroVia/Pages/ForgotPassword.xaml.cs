@@ -37,6 +37,7 @@ namespace GarroVia.Pages
                         Loc.Common_Error,
                         Loc.Common_Ok);
 
+                    this.ReleaseTapLock();
                     return;
                 }
 

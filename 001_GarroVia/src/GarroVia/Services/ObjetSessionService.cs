@@ -403,7 +403,7 @@ namespace GarroVia.Services
             var progressDialog = UserDialogs.Instance.Loading(Loc.ObjetService_Refreshing, null, null, true);
 
             Objet returnObjet = null;
-            // 0 means the call returned, 1 a web failure, 2 an API failure.
+            // 0 means the call returned, 1 a web failure or a timeout, 2 an API failure.
             int error = 0;
 
             try
@@ -411,6 +411,10 @@ namespace GarroVia.Services
                 returnObjet = await RestService.Instance.GetObjet(CurrentObjet);
             }
             catch (WebException)
+            {
+                error = 1;
+            }
+            catch (TaskCanceledException)
             {
                 error = 1;
             }

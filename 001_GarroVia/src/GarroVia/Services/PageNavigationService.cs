@@ -291,7 +291,8 @@ namespace GarroVia.Services
 					await Nav.PushAsync(new CreateNewObjetPage(goal, type));
 					break;
 				case NavigablePage.CreateObjetAfterPayment:
-					await PopAndNavigateTo(page);
+					Nav.RemovePage(Nav.NavigationStack[Nav.NavigationStack.Count - 1]);
+					await Nav.PushAsync(new CreateNewObjetPage(goal, type));
 					break;
 				default:
 					await Push(page);

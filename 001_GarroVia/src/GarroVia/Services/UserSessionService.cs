@@ -119,6 +119,11 @@ namespace GarroVia.Services
 
                 await GetCredits();
 
+                if (CurrentUser == null)
+                {
+                    return false;
+                }
+
                 if (CurrentUser != null && CurrentUser.Status != null && CurrentUser.Status.Equals("LOCKED"))
                 {
                     throw new ApiException() { ErrorCode = 106, Type = ApiException.ExceptionType.Uncategorized };
@@ -189,8 +194,11 @@ namespace GarroVia.Services
             progressDialog.Hide();
 
 
-            PhotoProof.Helpers.Settings.UserName = username;
-            await UserDialogs.Instance.AlertAsync(Loc.UserService_CreatingAccountOk_Message, Loc.UserService_CreatingAccountOk_Title, Loc.Common_Ok);
+            if (success)
+            {
+                PhotoProof.Helpers.Settings.UserName = username;
+                await UserDialogs.Instance.AlertAsync(Loc.UserService_CreatingAccountOk_Message, Loc.UserService_CreatingAccountOk_Title, Loc.Common_Ok);
+            }
             CurrentUser = null;
 
             return success;
@@ -281,8 +289,11 @@ namespace GarroVia.Services
                 return false;
             }
             progressDialog.Hide();
-            PhotoProof.Helpers.Settings.Password = password;
-            UserDialogs.Instance.Toast(Loc.UserService_SavedNewPassword, TimeSpan.FromSeconds(5));
+            if (success)
+            {
+                PhotoProof.Helpers.Settings.Password = password;
+                UserDialogs.Instance.Toast(Loc.UserService_SavedNewPassword, TimeSpan.FromSeconds(5));
+            }
 
             return success;
         }

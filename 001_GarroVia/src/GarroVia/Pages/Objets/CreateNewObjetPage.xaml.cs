@@ -104,8 +104,8 @@ namespace GarroVia.Pages.Objets
 
         public async void btnValidate_Clicked(object sender, EventArgs e)
         {
-            // Every path that passes this check must reach ReleaseTapLock. The empty-name return
-            // skips it, so later taps on any lock-guarded control return at once.
+            // Every path that passes this check must reach ReleaseTapLock, the empty-name return
+            // too, or later taps on any lock-guarded control return at once.
             if (!this.AcquireTapLock()) return;
             {
                 //verification name != vide
@@ -115,6 +115,7 @@ namespace GarroVia.Pages.Objets
                         Loc.CNO_ObjetErrorNoName,
                         Loc.Common_Error,
                         Loc.Common_Ok);
+                    this.ReleaseTapLock();
                     return;
                 }
                 

@@ -22,6 +22,7 @@ namespace GarroVia.Pages.Objets
 			InitializeComponent();
 			BackgroundImage = "fond_ralrimex_background_square";
 			var objets = RealmService.Instance.GetAllObjets();
+			listView.ItemsSource = objets;
 
 			ObjetSessionService.Instance.ObjetChanged += (sender, e) => {
 				objets = RealmService.Instance.GetAllObjets();

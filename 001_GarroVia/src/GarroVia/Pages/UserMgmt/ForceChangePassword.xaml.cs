@@ -33,6 +33,7 @@ namespace GarroVia.Pages.UserMgmt
                         Loc.Common_Error,
                         Loc.Common_Ok);
 
+                    this.ReleaseTapLock();
                     return;
                 }
 
