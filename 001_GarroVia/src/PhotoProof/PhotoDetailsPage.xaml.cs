@@ -144,9 +144,8 @@ namespace PhotoProof {
 				Device.BeginInvokeOnMainThread(() => {
 					DependencyService.Get<IShare> ().ShareDocumentFile (FilePath);
 					DisplayAlert(Loc.PDP_AlertShareTitle,  Loc.PDP_AlertShareMessage,Loc.Common_Ok);
+					this.ReleaseTapLock();
 				});
-
-				this.ReleaseTapLock();
 			}
 		}
 

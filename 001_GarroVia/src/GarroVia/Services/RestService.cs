@@ -390,7 +390,7 @@ namespace GarroVia.Services
             if (String.IsNullOrEmpty(photo.FilePath))
                 throw new ArgumentException("FilePath is not provided");
 
-            MultipartFormDataContent form = new MultipartFormDataContent();
+            using MultipartFormDataContent form = new MultipartFormDataContent();
             StringContent strPosition;
             // For objets of Type 2, the "position" form field carries the transport status rather
             // than the photo position. When no status is set, "DURING_TRANSPORT" is sent. All

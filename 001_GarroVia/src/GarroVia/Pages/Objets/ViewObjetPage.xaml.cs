@@ -218,9 +218,10 @@ namespace GarroVia.Pages.Objets
                                 StatusLabel.Text = Loc.View_Status_ValoriseNoValue;
                             }
                         }
-                        // This runs after the type branches and so overwrites the transport advice
-                        // set a few lines above.
-                        AdviceLabel.Text = Loc.View_Advice_ExpertiseValorise;
+                        // This runs after the type branches; a transport keeps the advice set
+                        // a few lines above.
+                        if (objet.Type != (int)Models.Objet.ObjetType.TRANSPORT)
+                            AdviceLabel.Text = Loc.View_Advice_ExpertiseValorise;
                         expertiseHeaderLayout.IsVisible = true;
                         break;
                     case (int)Models.Objet.ObjetStatus.APPRAISING:
