@@ -26,11 +26,10 @@ namespace XamarinAlrelioCore.abstracts
 		}
 
 		public async Task<KFileEx.KSTATE> Verify(){
-			var ifile =  OpenRead (this.path);
+			using var ifile =  OpenRead (this.path);
 			var file = new KFileEx ();
 
-			// The stream is disposed only after Verify returns; if Verify throws, the stream is
-			// left open.
+			// The stream is disposed once Verify returns, or when it throws.
 			var state =  await file.Verify (ifile);
 			ifile.Dispose ();
 
@@ -44,14 +43,16 @@ namespace XamarinAlrelioCore.abstracts
 		/// Opens for writing because stamping happens on the same stream that was verified.
 		/// </summary>
 		public async Task<KFileEx.KSTATE> Alrelio() {
-			var ifile =  OpenWrite (this.path);
+			using var ifile =  OpenWrite (this.path);
 			var file = new KFileEx ();
 
 			var state =  await file.Verify (ifile);
-			// Only a MODIFIED file is stamped; any other state returns early without setting
+			// Only a MODIFIED file is stamped; any other state returns early with the verified
 			// metadata.
 			if (state != KFileEx.KSTATE.MODIFIED) {
 				ifile.Dispose ();
+				this.metadata = file.ToMetadata ();
+				metadata.path = path;
 				return state;
 			}
 
@@ -71,16 +72,18 @@ namespace XamarinAlrelioCore.abstracts
 				return await Alrelio ();
 			}
 
-			var ifile =  OpenRead (this.path);
+			using var ifile =  OpenRead (this.path);
 			var file = new KFileEx ();
 
 			var state =  await file.Verify (ifile);
 			if (state != KFileEx.KSTATE.MODIFIED) {
 				ifile.Dispose ();
+				this.metadata = file.ToMetadata ();
+				metadata.path = path;
 				return state;
 			}
 
-			var ofile = OpenWrite (output);
+			using var ofile = OpenWrite (output);
 			// Verify has already consumed the input, so rewind before copying the full original
 			// into the output.
 			ifile.Seek( 0L, SeekOrigin.Begin );
@@ -98,12 +101,14 @@ namespace XamarinAlrelioCore.abstracts
 		}
 
 		public async Task<KFileEx.KSTATE> AlrelioWithSignature(string passphrase) {
-			var ifile =  OpenWrite (this.path);
+			using var ifile =  OpenWrite (this.path);
 			var file = new KFileEx ();
 
 			var state =  await file.Verify (ifile);
 			if (state != KFileEx.KSTATE.MODIFIED) {
 				ifile.Dispose ();
+				this.metadata = file.ToMetadata ();
+				metadata.path = path;
 				return state;
 			}
 
@@ -124,16 +129,18 @@ namespace XamarinAlrelioCore.abstracts
 				return await AlrelioWithSignature (passphrase);
 			}
 			
-			var ifile =  OpenRead (this.path);
+			using var ifile =  OpenRead (this.path);
 			var file = new KFileEx ();
 
 			var state =  await file.Verify (ifile);
 			if (state != KFileEx.KSTATE.MODIFIED) {
 				ifile.Dispose ();
+				this.metadata = file.ToMetadata ();
+				metadata.path = path;
 				return state;
 			}
 
-			var ofile = OpenWrite (output);
+			using var ofile = OpenWrite (output);
 			ifile.Seek( 0L, SeekOrigin.Begin );
 			ifile.CopyTo (ofile);
 			ifile.Dispose ();
