@@ -100,6 +100,8 @@ namespace GarroVia.Tests
             Assert.Equal(ann.profileIdx, note.user);
             Assert.Equal("VERIFIED", note.note.kind);
             Assert.Equal("topic-1", note.note.topic);
+            Assert.Empty(note.note.participants);
+            Assert.Empty(new Topic().references);
             Assert.Empty(await rest.GetNotifications(bob.profileIdx, new GetNotificationRequest("phone", 1000)));
             Assert.Null(await rest.GetNotifications(ann.profileIdx, new GetNotificationRequest("phone", 0)));
         }
@@ -112,7 +114,9 @@ namespace GarroVia.Tests
             await rest.GetNotifications(ann.profileIdx, new GetNotificationRequest("phone-1", 0));
             var machine = Assert.Single(await rest.GetMachines());
             Assert.Equal("phone-1", machine.id);
-            Assert.Equal(machine.lastAccess, (await rest.GetLastAccess(ann.profileIdx, "phone-1")).lastAccess);
+            var last = await rest.GetLastAccess(ann.profileIdx, "phone-1");
+            Assert.Equal(machine.lastAccess, last.lastAccess);
+            Assert.Equal(last.lastAccess, AbstractJson.fromJson<LastAccessResponse>(last.toJson()).lastAccess);
             Assert.Null(await rest.GetLastAccess(ann.profileIdx, "phone-2"));
         }
 

@@ -26,6 +26,28 @@ namespace GarroVia.Tests
         }
 
         [Fact]
+        public async Task SignersTakeASelfWithoutExtraAShortPlaceholderAndAReplacedProtected()
+        {
+            string self = BabbleBubble.Convert(new byte[32]), doc = "alrelio self " + self + " , {main} xeeek alrelio protected \"short\", {bitcoin} xeeek";
+            Assert.Equal(KFileEx.KSTATE.MODIFIED, await Verify(Encoding.ASCII.GetBytes("alrelio self " + self + " xeeek")));
+            using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(doc), true))
+            {
+                var signer = new KFileEx();
+                Assert.Equal(KFileEx.KSTATE.MODIFIED, await signer.Verify(stream));
+                Assert.Equal(KFileEx.KSTATE.INVALID_SIGNATURE, await signer.AlrelioWithSignature(stream, "pass phrase"));
+            }
+            var kfile = new KFile(new StreamReader(new MemoryStream(Encoding.Latin1.GetBytes("\u00ff\u00d8" + doc))));
+            var output = new MemoryStream();
+            Assert.Equal(KFile.KSTATE.MODIFIED, kfile.Verify());
+            kfile.Sign(output);
+            kfile.ReplaceProtected("short", "SHORT");
+            string signed = Encoding.Latin1.GetString(output.ToArray());
+            Assert.Equal(doc.Length + 2, signed.Length);
+            Assert.StartsWith("\u00ff\u00d8", signed);
+            Assert.Contains("\"SHORT\"", signed);
+        }
+
+        [Fact]
         public void Aes256DecipherGivesTheInputBack()
         {
             var aes = AES256.FromSource(Encoding.UTF8.GetBytes("secret"));
@@ -62,6 +84,8 @@ namespace GarroVia.Tests
             Assert.Equal("16UwLL9Risc3QfPqBUvKofHmBQ7wMtjvM", Base58Encoding.address(bigEndian.Reverse().ToArray()));
             var number = Encoding.ASCII.GetBytes("1234567890");
             Assert.Equal(number, Base58Encoding.decode(Base58Encoding.encode(number)));
+            var hash = new byte[] { 0x12, 0xab, 0xff };
+            Assert.Equal(hash, Base58Encoding.decode(Base58Encoding.encode(hash)));
             Assert.Equal("xesef-disof-gytuf-katof-movif-baxux", BabbleBubble.Convert(Encoding.ASCII.GetBytes("1234567890")));
         }
 

@@ -105,6 +105,8 @@ namespace GarroVia.Tests
             var requests = folder.GetTimestampRequest();
             Assert.Equal(stamped.Select(m => m.mainIdx), requests.Select(r => r.topicIdx));
             Assert.All(requests, r => Assert.NotNull(r.btcId));
+            await folder.Alrelio();
+            Assert.Equal(requests.Select(r => r.topicIdx), folder.GetTimestampRequest().Select(r => r.topicIdx));
 
             await NewAccount(",\"timestamp\":3");
             foreach (var request in requests)
@@ -114,8 +116,11 @@ namespace GarroVia.Tests
         [Fact]
         public async Task FolderSignedWithPassphraseVerifiesProtectedUntilAFileChanges()
         {
-            string path = Folder(2);
+            string path = Folder(2), chunk = Path.Combine(path, "photo1.jpg");
+            // photo1 made exactly one read chunk (16 KB) long
+            File.WriteAllBytes(chunk, File.ReadAllBytes(chunk).Concat(new byte[16384 - new FileInfo(chunk).Length]).ToArray());
             var folder = new KxDirectory(path);
+            await folder.AlrelioWithSignature(Passphrase);
             await folder.AlrelioWithSignature(Passphrase);
             Assert.All(folder.result, m => Assert.Equal(KFileEx.KSTATE.PROTECTED, m.state));
             Assert.All(folder.result, m => Assert.Equal(new BitcoinSignature(Passphrase).address, m.signatures.Single().publicKey));

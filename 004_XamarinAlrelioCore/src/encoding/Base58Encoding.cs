@@ -15,7 +15,7 @@ namespace XamarinAlrelioCore.encoding
                 return "";
             }
 
-            BigInteger value = new BigInteger(input);
+            BigInteger value = new BigInteger(input, isUnsigned: true);
 
             BigInteger radix = new BigInteger(58);
             BigInteger remainder = 0;
@@ -76,7 +76,7 @@ namespace XamarinAlrelioCore.encoding
                 value = value * 58 + Array.IndexOf(ALPHABET, c);
             }
 
-            return value.ToByteArray();
+            return value.ToByteArray(isUnsigned: true);
         }
 
         public static string test(byte[] data)

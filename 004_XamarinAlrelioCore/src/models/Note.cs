@@ -12,9 +12,9 @@ namespace XamarinAlrelioCore.models
         public string state { get; set; }
         public string name { get; set; }
         public string weblink { get; set; }
-        public IList<User> participants { get; }
-        public IList<User> recipients { get; }
-        public IList<User> shareds { get; }
+        public IList<User> participants { get; } = new List<User>();
+        public IList<User> recipients { get; } = new List<User>();
+        public IList<User> shareds { get; } = new List<User>();
         public ShareOption shareOption { get; set; }
     }
 }

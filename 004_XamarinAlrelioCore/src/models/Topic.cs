@@ -14,7 +14,7 @@ namespace XamarinAlrelioCore.models
         public User author { get; set; }
         public DateTimeOffset creation { get; set; }
         public DateTimeOffset lastModify { get; set; }
-        public IList<Topic> references { get; }
+        public IList<Topic> references { get; } = new List<Topic>();
         public IList<User> shared { get; } = new List<User>();
         public IList<User> received { get; } = new List<User>();
 

@@ -8,9 +8,9 @@ namespace XamarinAlrelioCore.representations
 		{
 			return JsonConvert.SerializeObject(this);
 		}
-		public static AbstractJson fromJson(string json)
+		public static T fromJson<T>(string json) where T : AbstractJson
 		{
-            return JsonConvert.DeserializeObject<AbstractJson>(json);
+            return JsonConvert.DeserializeObject<T>(json);
 		}
     }
 }

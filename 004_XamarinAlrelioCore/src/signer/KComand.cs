@@ -107,10 +107,10 @@ namespace XamarinAlrelioCore.signer {
 
 		/// <summary>
 		/// A "main" entry yields a bare id; otherwise alg, enc and recursive are passed on, with
-		/// recursive true only for "1". Calls extra without a null check.
+		/// recursive true only for "1". Without an extra block it is a bare id too.
 		/// </summary>
 		public KID ToID() {
-			if ( extra.Has("main")) {
+			if ( extra == null || extra.Has("main")) {
 				return new KID(value);
 			}
 			var alg = extra.Get ("alg");

@@ -156,7 +156,9 @@ namespace XamarinAlrelioCore.signer {
 		}
 
 		public void ReplaceProtected(string pattern, string replacement){
-			string modified = new StreamReader(ofile).ReadToEnd ().Replace(pattern, replacement);
+			ofile.Seek (0, SeekOrigin.Begin);
+			string modified = new StreamReader(ofile, encoding).ReadToEnd ().Replace(pattern, replacement);
+			ofile.Seek (0, SeekOrigin.Begin);
 			WriteContent (ofile, modified);
 		}
 
@@ -387,7 +389,7 @@ namespace XamarinAlrelioCore.signer {
 				    !cmd.prop.Equals ("kx.author") &&
 				    !cmd.prop.Equals ("kx.description") &&
 				    !cmd.prop.Equals ("kx.time") &&
-				    !cmd.prop.Equals ("kx.publicKey")) {
+				    !cmd.prop.Equals ("kx.publickey")) {
 					props.Add (new KProperty(cmd.prop, cmd.value));
 				}
 			}

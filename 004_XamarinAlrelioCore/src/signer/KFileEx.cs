@@ -110,8 +110,12 @@ namespace XamarinAlrelioCore.signer
             string signed = signer.SignMessage(idx);
             string signature = signer.Escape(signed);
             // The signature goes into the placeholder of the signed content, so the signature
-            // itself is kept out of the hash.
-            await doReplaceSignature(ofile, signature);
+            // itself is kept out of the hash. Without a placeholder of its length nothing is
+            // written, so the file carries no valid signature.
+            if (!await doReplaceSignature(ofile, signature))
+            {
+                return KSTATE.INVALID_SIGNATURE;
+            }
             state = KSTATE.PROTECTED;
 
             return KSTATE.PROTECTED;
@@ -351,12 +355,9 @@ namespace XamarinAlrelioCore.signer
         private async Task<int> readFile(Stream ifile)
         {
             int read = await ifile.ReadAsync(buffer, BUFF_SIZE, FILE_BUFF_SIZE);
-            if (read > 0)
-            {
-                // Carried bytes plus new bytes, e.g. startIndex 3000 and read 16384 give 1096 +
-                // 16384 = 17480.
-                scanLength = BUFF_SIZE - startIndex + read;
-            }
+            // Carried bytes plus new bytes, e.g. startIndex 3000 and read 16384 give 1096 +
+            // 16384 = 17480; a read of 0 leaves the carried bytes only.
+            scanLength = BUFF_SIZE - startIndex + read;
 
             return read;
         }
@@ -593,8 +594,9 @@ namespace XamarinAlrelioCore.signer
             return KSTATE.PROTECTED;
         }
 
-        private async Task doReplaceSignature(Stream ofile, string signature)
+        private async Task<bool> doReplaceSignature(Stream ofile, string signature)
         {
+            bool replaced = false;
             foreach (var command in commands)
             {
                 // The length must match exactly, because the signature overwrites the placeholder
@@ -609,8 +611,10 @@ namespace XamarinAlrelioCore.signer
 
                     command.data = command.data.Replace(command.value, signature);
                     command.value = signature;
+                    replaced = true;
                 }
             }
+            return replaced;
         }
 
         private string getMainIdx()

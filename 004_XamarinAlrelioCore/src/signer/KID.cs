@@ -115,6 +115,8 @@ namespace XamarinAlrelioCore.signer {
 				computed = XamarinAlrelioCore.encoding.Base58Encoding.encode(digest, 39);
 			} else if (this.enc == Encoding.BB) {
 				computed = XamarinAlrelioCore.encoding.BabbleBubble.Convert(digest);
+			} else if (this.enc == Encoding.HEX) {
+				computed = KHash.Byte2Hex(digest);
 			}
 			return computed;
 		}
