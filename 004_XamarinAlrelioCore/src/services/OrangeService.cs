@@ -167,7 +167,7 @@ namespace XamarinAlrelioCore.services
                 return null;
             }
 			var client = InitOrangeClient();
-			var url = String.Format(CLOUDUPLOAD_URI, name);
+			var url = String.Format(CLOUDUPLOAD_URI, Uri.EscapeDataString(name));
 			var content = new StreamContent(fileStream);
 			content.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
 			HttpResponseMessage response = null;

@@ -57,6 +57,9 @@ namespace XamarinAlrelioCore.signature
 
 		public string VerifyMessage (string signature, string message) {
 			byte[] data = Base64ToByte (signature);
+			if (data.Length < 65) {
+				return null;
+			}
 			byte[] bigR_Data = new byte[32];
 			byte[] bigS_Data = new byte[32];
 			Array.Copy (data, 1, bigR_Data, 0, 32);
