@@ -15,11 +15,11 @@ namespace GarroVia.Models.Abstracts
         }
 
         /// <summary>
-        /// This always builds a base AbstractJson, so any subclass fields in the JSON are dropped.
+        /// This builds the asked subclass, so its fields in the JSON are kept.
         /// </summary>
-        public static AbstractJson fromJson(string json)
+        public static T fromJson<T>(string json) where T : AbstractJson
         {
-            return JsonConvert.DeserializeObject<AbstractJson>(json);
+            return JsonConvert.DeserializeObject<T>(json);
         }
 
     }
